@@ -1,0 +1,16 @@
+using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
+using UnityEngine;
+
+namespace BravoVio.StackEyes.Gameplay.Game.Stack
+{
+    /// <summary>
+    /// Freezes the stone but leaves its body type unchanged.
+    /// </summary>
+    public class WeakStoneFreezer : StoneFreezer
+    {
+        public override void Freeze(Stone stone)
+        {
+            stone.Freeze();
+        }
+    }
+}

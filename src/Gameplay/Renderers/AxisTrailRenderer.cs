@@ -1,0 +1,71 @@
+using UnityEngine;
+
+namespace BravoVio.StackEyes.Gameplay.Renderers
+{
+    /// <summary>
+    /// Clears the trail unless the object moves fast enough along one axis.
+    /// </summary>
+    [RequireComponent(typeof(TrailRenderer))]
+    public class AxisTrailRenderer : MonoBehaviour
+    {
+        [SerializeField] private Vector3 axis;
+
+        [SerializeField] private bool ignoreDirection;
+
+        [SerializeField] private float minTrailSpeed;
+
+        [SerializeField] private float errorTolerance;
+
+        private Vector3 prevPosition;
+
+        private TrailRenderer trailRenderer;
+
+        private void Awake()
+        {
+            trailRenderer = GetComponent<TrailRenderer>();
+        }
+
+        private void Start()
+        {
+            prevPosition = transform.position;
+
+            // Normalized so it can be compared with the normalized movement direction.
+            axis = axis.normalized;
+        }
+
+        private void Update()
+        {
+            if (ShouldClearRenderer())
+            {
+                trailRenderer.Clear();
+            }
+        }
+
+        private bool ShouldClearRenderer()
+        {
+            // The last position is never updated after Start, so this is the offset from the start
+            // position.
+            var delta = transform.position - prevPosition;
+
+            if (delta.magnitude < minTrailSpeed)
+            {
+                return true;
+            }
+
+            delta = delta.normalized;
+
+            if ((axis - delta).magnitude <= errorTolerance)
+            {
+                return false;
+            }
+
+            // Motion opposite to the axis counts only when direction is ignored.
+            if ((axis + delta).magnitude <= errorTolerance && ignoreDirection)
+            {
+                return false;
+            }
+
+            return true;
+        }
+    }
+}
