@@ -1,4 +1,5 @@
 using BravoVio.StackEyes.Gameplay.Cameras;
+using HFramework.API;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -61,6 +62,8 @@ namespace BravoVio.StackEyes.Screenshots
 
         private void GetFrameworkUI()
         {
+            gameplayCanvas = HApi.UI.GameplayCanvas;
+            windowsCanvas = HApi.UI.WindowsCanvas;
         }
 
         private void Update()

@@ -1,5 +1,5 @@
 using System;
-using CalsaLio.API;
+using HFramework.API;
 using BravoVio.StackEyes.Gameconfig;
 using UnityEngine;
 
@@ -19,7 +19,7 @@ namespace BravoVio.StackEyes.Gameplay.Game
 
         private void Start()
         {
-            StackEyesCustomConfig config = SolriFen.Utils.GetConfig<StackEyesCustomConfig>();
+            StackEyesCustomConfig config = HApi.Utils.GetConfig<StackEyesCustomConfig>();
             this.skyColors = config.SkyColors;
             this.spaceColors = config.SpaceColors;
         }

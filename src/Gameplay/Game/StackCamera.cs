@@ -1,4 +1,5 @@
 using BravoVio.StackEyes.Common;
+using BravoVio.StackEyes.Gameplay.Cameras;
 using BravoVio.StackEyes.Gameplay.Controllers;
 using BravoVio.StackEyes.Gameplay.Game.Player;
 using BravoVio.StackEyes.Gameplay.Game.Stack;

@@ -39,12 +39,13 @@ namespace BravoVio.StackEyes.Gameplay.Renderers
             {
                 trailRenderer.Clear();
             }
+
+            prevPosition = transform.position;
         }
 
         private bool ShouldClearRenderer()
         {
-            // The last position is never updated after Start, so this is the offset from the start
-            // position.
+            // The movement since the last frame.
             var delta = transform.position - prevPosition;
 
             if (delta.magnitude < minTrailSpeed)

@@ -99,16 +99,16 @@ namespace BravoVio.StackEyes.Gameplay.Common.Math
 				return fromValue;
 			}
 
-			// Reaches toValue one index early; e.g. delay 2, duration 5 gives toValue from index
-			// 6.
-			if (index >= delay + duration - 1)
+			// Holds toValue from delay + duration on; e.g. delay 2, duration 5 gives toValue from
+			// index 7.
+			if (index >= delay + duration)
 			{
 				return toValue;
 			}
 
-			// Offset subtracts 1, so index delay+1 gives fromValue exactly; e.g. delay 0, from 0,
-			// to 10, duration 5 gives step 2 and index 2 gives 2.
-			return fromValue + (index - delay - 1)*dValue;
+			// Index delay gives fromValue exactly; e.g. delay 0, from 0, to 10, duration 5 gives
+			// step 2 and index 2 gives 4.
+			return fromValue + (index - delay)*dValue;
 		}
 	}
 

@@ -8,7 +8,7 @@ namespace BravoVio.StackEyes.Gameplay.Common.Utils
 		/// Collider size multiplied by local scale only; parent scale is ignored. Without a
 		/// BoxCollider2D the result is zero.
 		/// </summary>
-		public static Vector2 GetSize(Component component)
+		public static Vector2 GetSize(this Component component)
 		{
 			var collider = component.GetComponent<BoxCollider2D>();
 			if (collider != null)
@@ -19,7 +19,7 @@ namespace BravoVio.StackEyes.Gameplay.Common.Utils
 			return Vector2.zero;
 		}
 
-		public static float GetWidth(Component component)
+		public static float GetWidth(this Component component)
 		{
 			var collider = component.GetComponent<BoxCollider2D>();
 			if (collider != null)
@@ -30,7 +30,7 @@ namespace BravoVio.StackEyes.Gameplay.Common.Utils
 			return 0f;
 		}
 
-		public static float GetHeight(Component component)
+		public static float GetHeight(this Component component)
 		{
 			var collider = component.GetComponent<BoxCollider2D>();
 			if (collider != null)

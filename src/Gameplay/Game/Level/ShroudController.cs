@@ -2,7 +2,7 @@ using BravoVio.StackEyes.Gameconfig;
 using BravoVio.StackEyes.Gameplay.Controllers;
 using BravoVio.StackEyes.Gameplay.Game.Player;
 using BravoVio.StackEyes.Gameplay.Game.Stack;
-using CalsaLio.API;
+using HFramework.API;
 using UnityEngine;
 namespace BravoVio.StackEyes.Gameplay.Game.Level
 {
@@ -25,9 +25,9 @@ namespace BravoVio.StackEyes.Gameplay.Game.Level
         private StackHeightController stackHeight;
         [SerializeField]
         private GameplayController gameplay;
-        private Common.FloatRange spawningRange;
-        private Common.FloatRange spawnInterval;
-        private Common.FloatRange randomLevel;
+        private StackEyes.Common.FloatRange spawningRange;
+        private StackEyes.Common.FloatRange spawnInterval;
+        private StackEyes.Common.FloatRange randomLevel;
         private bool lastDisplayedRight;
         private float currentInterval;
         private float lastShroudHeight;
@@ -47,12 +47,12 @@ namespace BravoVio.StackEyes.Gameplay.Game.Level
         }
         private void LoadConfig()
         {
-            StackEyesCustomConfig config = SolriFen.Utils.GetConfig<StackEyesCustomConfig>();
+            StackEyesCustomConfig config = HApi.Utils.GetConfig<StackEyesCustomConfig>();
             spawningRange = config.ShroudsHeight;
             spawnInterval = config.ShroudsSpawningInterval;
             // Scale factor around 1; with a randomness level of 0.2 each curtain gets a factor
             // between 0.8 and 1.2.
-            randomLevel = new Common.FloatRange()
+            randomLevel = new StackEyes.Common.FloatRange()
             {
                 Min = 1f - config.ShroudsRandomnessLevel,
                 Max = 1f + config.ShroudsRandomnessLevel

@@ -1,5 +1,6 @@
 using BravoVio.StackEyes.Gameplay.Common.Math;
 using BravoVio.StackEyes.Gameplay.Game.Stack;
+using BravoVio.StackEyes.Gameplay.Game.Stack.Movings;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Spawners;
 using UnityEngine;

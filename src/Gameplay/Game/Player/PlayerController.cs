@@ -15,7 +15,8 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
         public enum StateEnum
         {
             Alive,
-            Dead
+            Dead,
+            Idle
         }
 
         public UnityAction<StateEnum> OnStateChanged;

@@ -1,5 +1,6 @@
 using BravoVio.StackEyes.Gameconfig;
 using BravoVio.StackEyes.Common;
+using BravoVio.StackEyes.Gameplay.Cameras;
 using HFramework.API;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Spawners;
 using UnityEngine;

@@ -99,7 +99,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
             {
                 var prevBody = prev.GetComponent<Rigidbody2D>();
                 var offset = Mathf.Abs(stoneBody.position.x - prevBody.position.x);
-                var width = Common.Utils.BoxColliderUtils.GetWidth(prev);
+                var width = Gameplay.Common.Utils.BoxColliderUtils.GetWidth(prev);
                 var margin = prevStackUpMarginController.GetValue(index);
 
                 // Example: previous width 2, margin 0.3 gives a limit of 1.3; an offset of 1.4
@@ -111,7 +111,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
             }
 
             var centerOffset = Mathf.Abs(stoneBody.position.x - centerX);
-            var stoneWidth = Common.Utils.BoxColliderUtils.GetWidth(stone);
+            var stoneWidth = Gameplay.Common.Utils.BoxColliderUtils.GetWidth(stone);
             var m = stackUpMarginController.GetValue(index);
 
             // Example: width 1, margin 0.2, centreX 0 passes for x between -0.7 and 0.7.

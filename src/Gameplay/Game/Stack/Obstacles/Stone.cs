@@ -4,7 +4,6 @@ using Assets.BravoVio.StackEyes.Scripts.Gameplay.Game.Common;
 using BravoVio.StackEyes.Gameplay.Game;
 using BravoVio.StackEyes.Gameplay.Game.Common;
 using BravoVio.StackEyes.Gameplay.Game.Level;
-using BravoVio.StackEyes.SFX;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

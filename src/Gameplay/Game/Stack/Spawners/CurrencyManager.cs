@@ -73,7 +73,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
         {
             for (int i = 0; i < container.GetSize(); i++)
             {
-                GameObject currency = container.Create(current);
+                GameObject currency = container.Create(i);
                 currency.SetActive(false);
             }
         }

@@ -3,6 +3,7 @@ using BravoVio.StackEyes.Extensions;
 using BravoVio.StackEyes.Gameplay.Common.Math;
 using BravoVio.StackEyes.Gameplay.Common.Utils;
 using BravoVio.StackEyes.Gameplay.Game.Player;
+using BravoVio.StackEyes.Gameplay.Game.Stack.Movings;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
 using HFramework.API;
 using UnityEngine;
@@ -221,8 +222,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
                     OnStoneCreated(stone);
                 }
 
-                // The wait uses speedStoneSpawnInterval, not extraStoneSpawnInterval.
-                yield return new WaitForSeconds(speedStoneSpawnInterval);
+                yield return new WaitForSeconds(extraStoneSpawnInterval);
             }
         }
 
@@ -327,12 +327,11 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
             var obstacle = continueSpawner.Spawn(leftBound.GetValue(index), rightBound.GetValue(index), height, index, 
                 true);
 
-            // A continue stone slower than the configured minimum gets Speed = min / Speed, not
-            // the minimum itself. For example, with min 4 and speed 2, the new speed is 2.
+            // A continue stone slower than the configured minimum is raised to the minimum. For
+            // example, with min 4 and speed 2, the new speed is 4.
             if (obstacle.Speed < HApi.Utils.GetConfig<Gameconfig.StackEyesCustomConfig>().MinContinueStoneSpeed)
             {
-                obstacle.Speed = HApi.Utils.GetConfig<Gameconfig.StackEyesCustomConfig>().MinContinueStoneSpeed /
-                                 obstacle.Speed;
+                obstacle.Speed = HApi.Utils.GetConfig<Gameconfig.StackEyesCustomConfig>().MinContinueStoneSpeed;
                 obstacle.RefreshVelocity();
             }
 
