@@ -118,6 +118,8 @@ namespace StackEyes.Example
             }
 
             var game = SceneBuilder.BuildGame();
+            // The first frame runs before any input, as in Unity.
+            Engine.Step();
             var gameplay = game.Gameplay;
             gameplay.OnCorrectStackUp += () => Console.WriteLine("Event: stacked");
             gameplay.OnPerfectStackUp += () => Console.WriteLine("Event: perfect");

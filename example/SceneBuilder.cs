@@ -74,10 +74,14 @@ namespace StackEyes.Example
     {
         private const float StoneWidth = 1.6f;
         private const float StoneHeight = 0.6f;
+        private const int PlayerLayer = 8;
+        private const int StoneRemoverLayer = 14;
 
         public static GameScene BuildGame()
         {
             Engine.BeginScene();
+            // The project's layer collision matrix: the stone remover lets the player fall past.
+            Physics2D.IgnoreLayerCollision(PlayerLayer, StoneRemoverLayer);
             var scene = new GameScene();
             var collections = new[] { Collection(8), Collection(8) };
             var stonePrefab = StonePrefab("Stone", false);
@@ -101,13 +105,14 @@ namespace StackEyes.Example
             }
 
             var playerObject = Top("Player", 0, 0.5f, 1);
+            playerObject.layer = PlayerLayer;
             var input = Top("Input").Add<InputController>();
             var buttonObject = Top("SpeedStartButton");
             var button = scene.SpeedStartButton = buttonObject.Add<Button>();
 
-            // The ground: its top at y 0 is the tower's foot.
+            // The ground: an island whose top at y 0 is the tower's foot; what falls past it meets the stone remover.
             var ground = Top("Ground");
-            ground.Add<BoxCollider2D>("size", new Vector2(20, 1), "offset", new Vector2(0, -0.5f));
+            ground.Add<BoxCollider2D>("size", new Vector2(6, 1), "offset", new Vector2(0, -0.5f));
             var height = scene.Height = ground.Add<StackHeightController>("heightMargin", 0f);
             var groundVisual = ground.transform.Child("GroundVisual");
             scene.Shaker = groundVisual.transform;
@@ -116,7 +121,7 @@ namespace StackEyes.Example
             scene.StoneRemover = Top("StoneRemover", 0, -8);
             scene.StoneRemover.Add<BoxCollider2D>("size", new Vector2(40, 2));
             scene.StoneRemover.Add<StoneRemover>();
-            scene.Tree = Top("Tree", -3.2f, 1.5f);
+            scene.Tree = Top("Tree", -4.6f, 1.5f);
             scene.Tree.Add<BoxCollider2D>("size", new Vector2(0.6f, 3f), "isTrigger", true);
             scene.Tree.Add<Rigidbody2D>("bodyType", RigidbodyType2D.Kinematic);
             scene.Tree.Add<Tree>();

@@ -265,11 +265,28 @@ namespace UnityEngine
         /// <summary>Penetration up to this depth counts as touching (float noise), not overlapping.</summary>
         private const float Slop = 1e-5f;
         private const int Passes = 4;
+        /// <summary>Unity's default friction: a sliding body loses this much of the speed pressed into a surface.</summary>
+        private const float Friction = 0.4f;
 
         public static Vector2 gravity = new Vector2(0f, -9.81f);
 
         /// <summary>Pairs in contact, keyed by their colliders (by reference), with whether they are a trigger pair.</summary>
         private static readonly Dictionary<(Collider2D, Collider2D), bool> contacts = new Dictionary<(Collider2D, Collider2D), bool>();
+        /// <summary>The project's layer collision matrix: layer pairs that never touch.</summary>
+        private static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = (Mathf.Min(layer1, layer2), Mathf.Max(layer1, layer2));
+            if (ignore)
+            {
+                ignoredLayers.Add(key);
+            }
+            else
+            {
+                ignoredLayers.Remove(key);
+            }
+        }
 
         static Physics2D()
         {
@@ -331,7 +348,8 @@ namespace UnityEngine
                     bool trigger = a.col.isTrigger || b.col.isTrigger;
                     bool dynamic = a.type == RigidbodyType2D.Dynamic || b.type == RigidbodyType2D.Dynamic;
                     bool moving = a.type != RigidbodyType2D.Static || b.type != RigidbodyType2D.Static;
-                    if ((a.body == null || !ReferenceEquals(a.body, b.body)) && (trigger ? moving : dynamic))
+                    var layers = (Mathf.Min(a.col.gameObject.layer, b.col.gameObject.layer), Mathf.Max(a.col.gameObject.layer, b.col.gameObject.layer));
+                    if ((a.body == null || !ReferenceEquals(a.body, b.body)) && (trigger ? moving : dynamic) && !ignoredLayers.Contains(layers))
                     {
                         pairs.Add(new Pair { i = i, j = j, trigger = trigger });
                     }
@@ -523,7 +541,15 @@ namespace UnityEngine
                 float approach = Vector2.Dot(b.body.velocity - other, n);
                 if (approach < 0f)
                 {
-                    b.body.SetVelocity(b.body.velocity - n * approach);
+                    var velocity = b.body.velocity - n * approach;
+                    // Friction against a surface at rest slows the sliding, by at most the speed it stops.
+                    if (other == Vector2.zero)
+                    {
+                        var tangent = new Vector2(-n.y, n.x);
+                        float slide = Vector2.Dot(velocity, tangent);
+                        velocity -= tangent * (slide < 0f ? -1f : 1f) * Mathf.Min(Mathf.Abs(slide), -approach * Friction);
+                    }
+                    b.body.SetVelocity(velocity);
                 }
             }
         }
