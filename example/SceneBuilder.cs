@@ -106,13 +106,15 @@ namespace StackEyes.Example
 
             var playerObject = Top("Player", 0, 0.5f, 1);
             playerObject.layer = PlayerLayer;
+            // The score starts early: the high-score marker reads the best score in its own Start.
+            var score = scene.Score = Top("Score").Add<ScoreController>("maxMultiplayer", 3, "bonusMultiplayer", 5);
             var input = Top("Input").Add<InputController>();
             var buttonObject = Top("SpeedStartButton");
             var button = scene.SpeedStartButton = buttonObject.Add<Button>();
 
             // The ground: an island whose top at y 0 is the tower's foot; what falls past it meets the stone remover.
             var ground = Top("Ground");
-            ground.Add<BoxCollider2D>("size", new Vector2(6, 1), "offset", new Vector2(0, -0.5f));
+            ground.Add<BoxCollider2D>("size", new Vector2(12, 1), "offset", new Vector2(0, -0.5f));
             var height = scene.Height = ground.Add<StackHeightController>("heightMargin", 0f);
             var groundVisual = ground.transform.Child("GroundVisual");
             scene.Shaker = groundVisual.transform;
@@ -219,7 +221,8 @@ namespace StackEyes.Example
             scene.HighscoreMarker = marker.transform;
             var highscoreDisplay = marker.Add<HighscoreDisplay>("moveDuration", 0.5f, "stoneTemplate", stonePrefab,
                 "stackHeightController", height);
-            var perfectStars = Top("PerfectStars").Add<PooledObjectContainer>("templates", new[] { perfectStarPrefab }, "poolSize", 6);
+            var perfectStars = Top("PerfectStars").Add<PooledObjectContainer>("templates", new[] { perfectStarPrefab }, "poolSize", 6,
+                "activateOnStart", true);
             var perfectDisplay = Top("PerfectStackUpDisplay").Add<PerfectStackUpDisplay>("stackController", stack,
                 "container", perfectStars);
 
@@ -252,16 +255,16 @@ namespace StackEyes.Example
                 new ScalerEntry { probability = 1, scaler = ballScaler },
                 new ScalerEntry { probability = 1, scaler = stoneScaler }
             });
-            var startSpawner = sp.Child("Start").Add<SimpleSpawner>("spawner", Config(stones, stack, null, 0.5f, Keys(0, 3f), Keys(0, 3f)));
+            var startSpawner = sp.Child("Start").Add<SimpleSpawner>("spawner", Config(stones, stack, null, 0.5f, new[] { 0, 3f }, new[] { 0, 3f }));
             var defaultStones = sp.Child("DefaultStones").Add<SimpleSpawner>("spawner", Config(stones, stack, stoneScaler, 0.5f,
-                Keys(0, 2.5f, 5, 3f, 30, 4f), Keys(0, 3f, 5, 3.5f, 30, 4.5f)));
-            var continueSpawner = sp.Child("Continue").Add<SimpleSpawner>("spawner", Config(stones, stack, null, 0.5f, Keys(0, 1f), Keys(0, 1f)));
+                new[] { 0, 2.5f, 5, 3f, 30, 4f }, new[] { 0, 3f, 5, 3.5f, 30, 4.5f }));
+            var continueSpawner = sp.Child("Continue").Add<SimpleSpawner>("spawner", Config(stones, stack, null, 0.5f, new[] { 0, 1f }, new[] { 0, 1f }));
             var extraSpawner = sp.Child("Extra").Add<ExtraSpawner>(
-                "leftSpawnerConfig", Config(extras, stack, null, 1f, Keys(0, 4f), Keys(0, 4f)),
-                "rightSpawnerConfig", Config(extras, stack, null, 0f, Keys(0, 4f), Keys(0, 4f)));
-            var slowStones = Group<SimpleGroupSpawner>(sp, "SlowStones", 2, "spawner", Config(fragiles, stack, null, 0.5f, Keys(0, 1.5f), Keys(0, 2f)));
-            var spikyStones = Group<SimpleGroupSpawner>(sp, "SpikyStones", 3, "spawner", Config(spikies, stack, spikyScaler, 0.5f, Keys(0, 2.5f), Keys(0, 3.5f)));
-            var ballStones = Group<SimpleGroupSpawner>(sp, "Balls", 3, "spawner", Config(balls, stack, ballScaler, 0.5f, Keys(0, 3f), Keys(0, 4f)));
+                "leftSpawnerConfig", Config(extras, stack, null, 1f, new[] { 0, 4f }, new[] { 0, 4f }),
+                "rightSpawnerConfig", Config(extras, stack, null, 0f, new[] { 0, 4f }, new[] { 0, 4f }));
+            var slowStones = Group<SimpleGroupSpawner>(sp, "SlowStones", 2, "spawner", Config(fragiles, stack, null, 0.5f, new[] { 0, 1.5f }, new[] { 0, 2f }));
+            var spikyStones = Group<SimpleGroupSpawner>(sp, "SpikyStones", 3, "spawner", Config(spikies, stack, spikyScaler, 0.5f, new[] { 0, 2.5f }, new[] { 0, 3.5f }));
+            var ballStones = Group<SimpleGroupSpawner>(sp, "Balls", 3, "spawner", Config(balls, stack, ballScaler, 0.5f, new[] { 0, 3f }, new[] { 0, 4f }));
             var hazards = Group<UniformGroupSpawner>(sp, "Obstacles", 1, "spawners", new GroupSpawner[] { slowStones, spikyStones, ballStones })
                 .Set("spawnProbability", Keys(0, 0f, 1, 0.3f, 30, 0.5f));
             var objectSpawner = Group<DominantGroupSpawner>(sp, "Objects", 0, "mainSpawner", defaultStones,
@@ -277,7 +280,6 @@ namespace StackEyes.Example
             var gameState = root.Add<GameStateController>();
             var pause = root.Add<PauseController>();
             var endGame = scene.EndGame = root.Add<EndGameController>("minDuration", 0.5f, "minIdleDuration", 2f);
-            var score = scene.Score = root.Add<ScoreController>("maxMultiplayer", 3, "bonusMultiplayer", 5);
             var time = root.Add<TimeController>("minTimeScale", 0.3f, "slowDownStep", 0.05f, "speedUpStep", 0.05f);
             var customizer = scene.Customizer = root.Add<GameCustomizer>();
             var speedStart = root.Add<SpeedStart>();
@@ -380,7 +382,8 @@ namespace StackEyes.Example
                 go.Add<Rigidbody2D>("bodyType", RigidbodyType2D.Kinematic, "constraints", RigidbodyConstraints2D.FreezeRotation);
                 go.Add<BoxCollider2D>("size", new Vector2(StoneWidth, StoneHeight));
                 go.Add<SpriteRenderer>();
-                go.Add<StoneShine>("interval", Floats(1f, 3f), "duration", Floats(0.5f, 1f), "offset", 6f,
+                // Stones shine once stacked perfectly or as extras.
+                go.Add<StoneShine>("enabled", false, "interval", Floats(1f, 3f), "duration", Floats(0.5f, 1f), "offset", 6f,
                     "shine", go.transform.Child("Shine").Add<Star>(), "positions", new[] { new Vector3(-0.5f, 0.2f, 0), new Vector3(0.5f, -0.1f, 0) });
                 go.Add<Stone>("maxDamageLevel", 3, "maxPerfectDamageLevel", 2, "maxExtraDamageLevel", 2);
                 go.Add<RandomSpriteCollectionInitializer>();
@@ -462,11 +465,15 @@ namespace StackEyes.Example
             return parent.Child(name).Add<PooledObjectContainer>("templates", new[] { template }, "poolSize", size);
         }
 
+        /// <summary>
+        /// Speeds as keyframe pairs of index and value; each range holds its own copy, as the inspector does.
+        /// </summary>
         private static SpawnerConfig Config(ObjectContainer container, StackController stack, ItemScaler scaler,
-            float leftToRightRatio, ExtendedValueController minSpeed, ExtendedValueController maxSpeed)
+            float leftToRightRatio, float[] minSpeed, float[] maxSpeed)
         {
             return new SpawnerConfig().Set("leftToRightRatio", leftToRightRatio)
-                .Set("minHeightSpeedRange", Range(minSpeed, maxSpeed)).Set("maxHeightSpeedRange", Range(minSpeed, maxSpeed))
+                .Set("minHeightSpeedRange", Range(Keys(minSpeed), Keys(maxSpeed)))
+                .Set("maxHeightSpeedRange", Range(Keys(minSpeed), Keys(maxSpeed)))
                 .Set("extraHeightRange", Range(Keys(0, 0f), Keys(0, 0f))).Set("container", container)
                 .Set("stackController", stack).Set("itemScaler", scaler);
         }

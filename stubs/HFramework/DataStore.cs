@@ -22,11 +22,6 @@ namespace HFramework.Data
             return Path.Combine(Folder, key + ".json");
         }
 
-        public static bool Has(string key)
-        {
-            return File.Exists(PathOf(key));
-        }
-
         public static T Load<T>(string key, T fallback)
         {
             string path = PathOf(key);

@@ -454,7 +454,6 @@ namespace UnityEngine
         public static float time => (float)(inFixed ? fixedNow : now);
         public static float fixedTime => (float)fixedNow;
         public static float fixedUnscaledTime => (float)fixedUnscaled;
-        public static float unscaledTime => (float)unscaled;
         public static float realtimeSinceStartup => (float)unscaled;
 
         internal static void Reset()
@@ -492,7 +491,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message ?? "Null");
         public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
-        public static void LogWarning(object message) => Console.WriteLine(message ?? "Null");
         public static void LogError(object message) => Console.WriteLine(message ?? "Null");
     }
 

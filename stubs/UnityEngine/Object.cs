@@ -31,7 +31,6 @@ namespace UnityEngine
         /// <summary>Destroys a game object, a component or an asset at the end of the frame (or t seconds later).</summary>
         public static void Destroy(Object obj, float t = 0f) => Engine.ScheduleDestroy(obj, t);
 
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj, true);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false);
 

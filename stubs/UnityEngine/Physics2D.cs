@@ -43,8 +43,6 @@ namespace UnityEngine
         }
 
         public RigidbodyConstraints2D constraints { get => m_Constraints; set => m_Constraints = value; }
-        public float gravityScale { get => m_GravityScale; set => m_GravityScale = value; }
-        public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 0.0001f); }
 
         /// <summary>A static body has no velocity; writes to it are ignored.</summary>
         public Vector2 velocity

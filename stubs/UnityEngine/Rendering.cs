@@ -54,7 +54,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => parameters[name] = value;
         public int GetInteger(string name) => Get<int>(name);
         public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => Get<float>(name);
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => Get<bool>(name);
         public void SetTrigger(string name) => parameters[name] = true;

@@ -21,8 +21,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -56,12 +54,6 @@ namespace UnityEngine
         {
             get => m_LocalPosition;
             set => m_LocalPosition = value;
-        }
-
-        public Quaternion localRotation
-        {
-            get => m_LocalRotation;
-            set => m_LocalRotation = value;
         }
 
         public Vector3 localScale
