@@ -24,15 +24,10 @@ namespace StackEyes.Tests
         private readonly string folder;
         private readonly string savedConfig;
 
-        private readonly StringWriter log = new StringWriter();
-        private readonly TextWriter console = Console.Out;
-        private readonly string name;
         private readonly Dictionary<Stone, float> starts = new Dictionary<Stone, float>();
 
-        public GameDriver([System.Runtime.CompilerServices.CallerMemberName] string name = null)
+        public GameDriver()
         {
-            this.name = name;
-            Console.SetOut(log);
             Engine.Reset();
             EffectProbe.Copies.Clear();
             folder = Directory.CreateTempSubdirectory("StackEyesJobs").FullName;
@@ -56,19 +51,8 @@ namespace StackEyes.Tests
         {
             Game = SceneBuilder.BuildGame();
             Engine.Step();
-            var game = Game;
-            void Log(string text) => Console.WriteLine($"frame {Engine.FrameCount}: {text}, player {game.Player.transform.position} {game.Jump.State}, stone {game.Stack.GetCurrentStone()?.transform.position}");
-            game.Gameplay.OnCorrectStackUp += () => Log("stacked");
-            game.Gameplay.OnPerfectStackUp += () => Log("perfect");
-            game.Gameplay.OnExtraStackUp += () => Log("extra");
-            game.Gameplay.OnWrongStackUp += () => Log("wrong");
-            game.Gameplay.OnObstacleHit += () => Log("hit obstacle");
-            game.Gameplay.OnSpikyStoneHit += () => Log("hit spiky stone");
-            game.Gameplay.OnBallHit += () => Log("hit ball");
-            game.Gameplay.OnFragileCrash += () => Log("crash");
-            game.Jump.OnStateChanged += state => Log("jump " + state);
             // Where each stone starts is one end of its path.
-            game.Spawn.OnStoneCreated += stone => starts[stone] = Mathf.Abs(stone.transform.position.x);
+            Game.Spawn.OnStoneCreated += stone => starts[stone] = Mathf.Abs(stone.transform.position.x);
             return Game;
         }
 
@@ -250,12 +234,6 @@ namespace StackEyes.Tests
 
         public void Dispose()
         {
-            Console.SetOut(console);
-            if (Environment.GetEnvironmentVariable("STACKEYES_LOG") is string dump)
-            {
-                File.WriteAllText(Path.Combine(dump, name + ".log"), log.ToString());
-            }
-
             Engine.Reset();
             var config = Config;
             var saved = JsonSerializer.Deserialize<StackEyesCustomConfig>(savedConfig, CopyOptions);

@@ -99,11 +99,11 @@ namespace StackEyes.Tests
 
             // The scene's minDuration is 0.5 s.
             Engine.Step(15);
-            RuleScene.Tap();
+            GameDriver.Tap();
             Assert.True(HApi.Gameplay.RunStarted);
 
             Engine.Step(20);
-            RuleScene.Tap();
+            GameDriver.Tap();
             Assert.False(HApi.Gameplay.RunStarted);
         }
 
@@ -132,7 +132,7 @@ namespace StackEyes.Tests
             Assert.Equal(1f, Time.timeScale);
             HApi.Gameplay.Pause(false);
 
-            RuleScene.Tap();
+            GameDriver.Tap();
             time.SlowDown();
             Engine.Step(4);
             var slowed = Time.timeScale;
@@ -226,14 +226,6 @@ namespace StackEyes.Tests
         {
             Fresh();
             return Build();
-        }
-
-        public static void Tap()
-        {
-            Engine.PointerDown();
-            Engine.Step();
-            Engine.PointerUp();
-            Engine.Step();
         }
 
         /// <summary>A loose stone of the scene's stone pool at (x, y), as the spawners hand them out.</summary>

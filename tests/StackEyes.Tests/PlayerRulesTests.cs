@@ -32,7 +32,7 @@ namespace StackEyes.Tests
             var scene = RuleScene.Game();
             var states = Record(scene.Jump);
 
-            StartWithoutStone(scene, RuleScene.Tap);
+            StartWithoutStone(scene, GameDriver.Tap);
             Engine.Step(100);
 
             Assert.Equal(new[] { State.Jumping, State.FreeFalling, State.SimpleFalling, State.Standing }, states);
@@ -44,11 +44,11 @@ namespace StackEyes.Tests
             var scene = RuleScene.Game();
             var states = Record(scene.Jump);
             var body = scene.Player.GetComponent<Rigidbody2D>();
-            StartWithoutStone(scene, RuleScene.Tap);
+            StartWithoutStone(scene, GameDriver.Tap);
             Engine.Step(10);
             var rising = body.velocity.y;
 
-            RuleScene.Tap();
+            GameDriver.Tap();
             Assert.Equal(State.StrongFalling, scene.Jump.State);
             Engine.Step(6);
             // Over these 8 frames plain gravity takes 1.3 off the upward speed, four times gravity over 5.
