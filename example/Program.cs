@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
 using DeviseDisplay;
 using HFramework.API;
 using UnityEngine;
