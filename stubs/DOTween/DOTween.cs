@@ -10,21 +10,19 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, OutBack }
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum Ease { Unset, InQuad, OutQuad }
+    public enum LoopType { Restart, Yoyo }
     public enum LogBehaviour { Default, Verbose, ErrorsOnly }
 
     public static class DOTween
     {
         internal static Ease defaultEaseType = Ease.OutQuad;
         internal static bool useSafeMode = true;
-        internal static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
 
         public static void Init(bool recycleAllByDefault = false, bool useSafeMode = true,
             LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly)
         {
             DOTween.useSafeMode = useSafeMode;
-            DOTween.logBehaviour = logBehaviour;
         }
 
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
@@ -37,26 +35,20 @@ namespace DG.Tweening
             return new Sequence();
         }
 
-        internal static readonly ValueOps<float> FloatOps = new ValueOps<float>(
-            (a, b) => a + b, (a, b) => a - b, (a, b, t) => a + (b - a) * t, (v, n) => v * n);
+        internal static readonly ValueOps<float> FloatOps = new ValueOps<float>((a, b) => a + b, (a, b, t) => a + (b - a) * t);
 
-        internal static readonly ValueOps<Vector3> Vector3Ops = new ValueOps<Vector3>(
-            (a, b) => a + b, (a, b) => a - b, (a, b, t) => a + (b - a) * t, (v, n) => v * n);
+        internal static readonly ValueOps<Vector3> Vector3Ops = new ValueOps<Vector3>((a, b) => a + b, (a, b, t) => a + (b - a) * t);
     }
 
     internal sealed class ValueOps<T>
     {
         public readonly Func<T, T, T> Add;
-        public readonly Func<T, T, T> Subtract;
         public readonly Func<T, T, float, T> Lerp;
-        public readonly Func<T, float, T> Scale;
 
-        public ValueOps(Func<T, T, T> add, Func<T, T, T> subtract, Func<T, T, float, T> lerp, Func<T, float, T> scale)
+        public ValueOps(Func<T, T, T> add, Func<T, T, float, T> lerp)
         {
             Add = add;
-            Subtract = subtract;
             Lerp = lerp;
-            Scale = scale;
         }
     }
 
@@ -212,16 +204,8 @@ namespace DG.Tweening
             float t = duration <= 0f ? 1f : Math.Clamp(local / duration, 0f, 1f);
             switch (ease == Ease.Unset ? DOTween.defaultEaseType : ease)
             {
-                case Ease.Linear:
-                    return t;
                 case Ease.InQuad:
                     return t * t;
-                case Ease.InOutQuad:
-                    return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t;
-                case Ease.OutBack:
-                    const float s = 1.70158f;
-                    float u = t - 1f;
-                    return u * u * ((s + 1f) * u + s) + 1f;
                 default:
                     return -t * (t - 2f);
             }
@@ -281,12 +265,7 @@ namespace DG.Tweening
 
         internal override void Render(float local, int cycle, bool instant)
         {
-            T value = ops.Lerp(startValue, endValue, instant ? 1f : Evaluate(local));
-            if (loopType == LoopType.Incremental && cycle > 0)
-            {
-                value = ops.Add(value, ops.Scale(ops.Subtract(endValue, startValue), cycle));
-            }
-            setter(value);
+            setter(ops.Lerp(startValue, endValue, instant ? 1f : Evaluate(local)));
         }
     }
 
@@ -438,45 +417,13 @@ namespace DG.Tweening
                 duration, DOTween.Vector3Ops);
         }
 
-        public static Tweener DOMoveX(this Transform target, float endValue, float duration)
-        {
-            return Axis(target, endValue, duration, () => target.position.x, x =>
-            {
-                Vector3 p = target.position;
-                p.x = x;
-                target.position = p;
-            });
-        }
+        public static Tweener DOMoveX(this Transform target, float endValue, float duration) => Axis(target, endValue, duration, false, false);
 
-        public static Tweener DOMoveY(this Transform target, float endValue, float duration)
-        {
-            return Axis(target, endValue, duration, () => target.position.y, y =>
-            {
-                Vector3 p = target.position;
-                p.y = y;
-                target.position = p;
-            });
-        }
+        public static Tweener DOMoveY(this Transform target, float endValue, float duration) => Axis(target, endValue, duration, false, true);
 
-        public static Tweener DOScaleX(this Transform target, float endValue, float duration)
-        {
-            return Axis(target, endValue, duration, () => target.localScale.x, x =>
-            {
-                Vector3 s = target.localScale;
-                s.x = x;
-                target.localScale = s;
-            });
-        }
+        public static Tweener DOScaleX(this Transform target, float endValue, float duration) => Axis(target, endValue, duration, true, false);
 
-        public static Tweener DOScaleY(this Transform target, float endValue, float duration)
-        {
-            return Axis(target, endValue, duration, () => target.localScale.y, y =>
-            {
-                Vector3 s = target.localScale;
-                s.y = y;
-                target.localScale = s;
-            });
-        }
+        public static Tweener DOScaleY(this Transform target, float endValue, float duration) => Axis(target, endValue, duration, true, true);
 
         /// <summary>Rotates to the given Euler angles the short way round on each axis.</summary>
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
@@ -502,10 +449,16 @@ namespace DG.Tweening
             return delta;
         }
 
-        private static Tweener Axis(Transform target, float endValue, float duration, DOGetter<float> getter,
-            DOSetter<float> setter)
+        /// <summary>Tweens one axis (x, or y) of the position or the local scale.</summary>
+        private static Tweener Axis(Transform target, float endValue, float duration, bool scale, bool y)
         {
-            return new ValueTweener<float>(target, getter, setter, endValue, duration, DOTween.FloatOps);
+            Vector3 Get() => scale ? target.localScale : target.position;
+            return new ValueTweener<float>(target, () => y ? Get().y : Get().x, value =>
+            {
+                Vector3 v = Get();
+                if (y) v.y = value; else v.x = value;
+                if (scale) target.localScale = v; else target.position = v;
+            }, endValue, duration, DOTween.FloatOps);
         }
     }
 }

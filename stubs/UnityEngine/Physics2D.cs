@@ -12,7 +12,7 @@ namespace UnityEngine
         None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7
     }
 
-    public enum ForceMode2D { Force = 0, Impulse = 1 }
+    public enum ForceMode2D { Impulse = 1 }
 
     public class Rigidbody2D : Component
     {
@@ -23,8 +23,6 @@ namespace UnityEngine
 
         private Vector2 m_Velocity;
         private float m_AngularVelocity;
-        private Vector2 pendingForce;
-        private float pendingTorque;
         internal Vector2 lastMove;
 
         /// <summary>Making a body static stops it.</summary>
@@ -79,10 +77,10 @@ namespace UnityEngine
         internal bool CanMoveY => (m_Constraints & RigidbodyConstraints2D.FreezePositionY) == 0;
 
         /// <summary>
-        /// Impulse changes velocity (force / mass) and spin (torque of position - centre about z / inertia) at once;
-        /// Force is gathered and applied over the next step. Only dynamic bodies react.
+        /// An impulse changes velocity (force / mass) and spin (torque of position - centre about z / inertia) at
+        /// once. Only dynamic bodies react.
         /// </summary>
-        public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+        public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode)
         {
             if (m_BodyType != RigidbodyType2D.Dynamic)
             {
@@ -90,16 +88,8 @@ namespace UnityEngine
             }
             var arm = position - this.position;
             float torque = arm.x * force.y - arm.y * force.x;
-            if (mode == ForceMode2D.Impulse)
-            {
-                m_Velocity += force / m_Mass;
-                m_AngularVelocity += torque / Inertia() * Mathf.Rad2Deg;
-            }
-            else
-            {
-                pendingForce += force;
-                pendingTorque += torque;
-            }
+            m_Velocity += force / m_Mass;
+            m_AngularVelocity += torque / Inertia() * Mathf.Rad2Deg;
         }
 
         /// <summary>Moment of inertia of the body's first shape (a unit box's if it has none).</summary>
@@ -116,13 +106,9 @@ namespace UnityEngine
             return m_Mass / 6f;
         }
 
-        /// <summary>Moves the body by one step of its velocity (after gravity and forces) and keeps the displacement.</summary>
+        /// <summary>Moves the body by one step of its velocity (after gravity) and keeps the displacement.</summary>
         internal void Integrate(float step, Vector2 gravity)
         {
-            var force = pendingForce;
-            float torque = pendingTorque;
-            pendingForce = Vector2.zero;
-            pendingTorque = 0f;
             lastMove = Vector2.zero;
             if (m_BodyType == RigidbodyType2D.Static)
             {
@@ -131,11 +117,7 @@ namespace UnityEngine
             var v = m_Velocity;
             if (m_BodyType == RigidbodyType2D.Dynamic)
             {
-                v += (gravity * m_GravityScale + force / m_Mass) * step;
-                if (torque != 0f)
-                {
-                    m_AngularVelocity += torque / Inertia() * Mathf.Rad2Deg * step;
-                }
+                v += gravity * m_GravityScale * step;
             }
             if (!CanMoveX) v.x = 0f;
             if (!CanMoveY) v.y = 0f;
@@ -196,17 +178,6 @@ namespace UnityEngine
             }
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                float z = transform.position.z;
-                return GetShape(out var s)
-                    ? new Bounds(new Vector3(s.cx, s.cy, z), new Vector3(2f * s.hx, 2f * s.hy, 0f))
-                    : new Bounds(transform.position, Vector3.zero);
-            }
-        }
-
         internal virtual bool GetShape(out Shape2D shape) => (shape = default).circle;
 
         /// <summary>World centre (the offset as a point of the transform) and lossy scale.</summary>
@@ -250,10 +221,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null;
-        public Transform transform => gameObject != null ? gameObject.transform : null;
     }
 
     public static class Physics2D
@@ -418,7 +385,7 @@ namespace UnityEngine
         private static void Send(Collider2D self, Collider2D other, string method)
         {
             object argument = method.StartsWith("OnCollision", StringComparison.Ordinal)
-                ? new Collision2D { collider = other, otherCollider = self }
+                ? new Collision2D { collider = other }
                 : other;
             var target = self.gameObject;
             if (target != null && target.activeInHierarchy)
@@ -541,7 +508,7 @@ namespace UnityEngine
                 {
                     var velocity = b.body.velocity - n * approach;
                     // Friction against a surface at rest slows the sliding, by at most the speed it stops.
-                    if (other == Vector2.zero)
+                    if (other.sqrMagnitude < 1e-10f)
                     {
                         var tangent = new Vector2(-n.y, n.x);
                         float slide = Vector2.Dot(velocity, tangent);

@@ -8,8 +8,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
-
         /// <summary>A unit square around the transform, scaled by lossyScale.</summary>
         public Bounds bounds
         {
@@ -29,7 +27,6 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
-        public float time = 5f;
         public float startWidth = 1f;
         public float endWidth = 1f;
 
@@ -44,18 +41,15 @@ namespace UnityEngine
         public string text = "";
     }
 
-    /// <summary>Holds parameters only; no states are played. GetBool also reads a trigger (true while set).</summary>
+    /// <summary>Holds parameters only; no states are played.</summary>
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
-        private T Get<T>(string name) => parameters.TryGetValue(name, out object v) && v is T t ? t : default;
-
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => Get<int>(name);
+        public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => Get<bool>(name);
         public void SetTrigger(string name) => parameters[name] = true;
         public void ResetTrigger(string name) => parameters[name] = false;
 
@@ -66,7 +60,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         /// <summary>Width / height of the stand-in screen.</summary>
         public float aspect = 9f / 16f;
@@ -80,8 +73,7 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceCamera
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -117,31 +109,23 @@ namespace UnityEngine
     {
         public RenderTexture(int width, int height, int depth)
         {
-            this.width = width;
-            this.height = height;
         }
 
         public static RenderTexture active { get; set; }
-        public int width { get; }
-        public int height { get; }
     }
 
     public enum TextureFormat
     {
-        RGB24 = 3,
-        RGBA32 = 4
+        RGB24 = 3
     }
 
     /// <summary>A blank texture (a renderer is not rebuilt, so its pixels stay black).</summary>
     public class Texture2D : Object
     {
-        private readonly TextureFormat format;
-
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            this.format = format;
         }
 
         public int width { get; }
@@ -151,22 +135,21 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>A valid PNG of width x height blank pixels (RGB, or RGBA for RGBA32).</summary>
+        /// <summary>A valid PNG of width x height blank RGB pixels.</summary>
         public byte[] EncodeToPNG()
         {
-            int channels = format == TextureFormat.RGBA32 ? 4 : 3;
             var png = new MemoryStream();
             png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
             var header = new byte[13];
             BigEndian(header, 0, (uint)width);
             BigEndian(header, 4, (uint)height);
             header[8] = 8;
-            header[9] = (byte)(channels == 4 ? 6 : 2);
+            header[9] = 2;
             Chunk(png, "IHDR", header);
             var data = new MemoryStream();
             using (var z = new ZLibStream(data, CompressionLevel.Fastest, true))
             {
-                var row = new byte[1 + width * channels];
+                var row = new byte[1 + width * 3];
                 for (int y = 0; y < height; y++)
                 {
                     z.Write(row);
@@ -210,13 +193,8 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        private static readonly Dictionary<string, int> layers = new Dictionary<string, int>
-        {
-            { "Default", 0 }, { "TransparentFX", 1 }, { "Ignore Raycast", 2 }, { "Water", 4 }, { "UI", 5 }, { "Layer4", 12 }
-        };
-
-        /// <summary>The layer index of a name from a fixed table; -1 if unknown.</summary>
-        public static int NameToLayer(string layerName) => layers.TryGetValue(layerName, out int l) ? l : -1;
+        /// <summary>The layer index of the one layer the game names; -1 for any other.</summary>
+        public static int NameToLayer(string layerName) => layerName == "Layer4" ? 12 : -1;
     }
 
     /// <summary>Unity's terrain tree component; only its presence is checked.</summary>
@@ -227,12 +205,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+        K = 107
     }
 }
