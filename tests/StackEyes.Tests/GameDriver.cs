@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using BravoVio.StackEyes.Gameconfig;
 using BravoVio.StackEyes.Gameplay.Game.Player;
+using BravoVio.StackEyes.Gameplay.Game.Stack.Containers;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
 using HFramework.API;
 using StackEyes.Example;
@@ -16,13 +17,14 @@ namespace StackEyes.Tests
     /// Drives the game scene as the example host does: a fresh engine, save folder and data folder per test, the
     /// scene built by SceneBuilder with its first frame run, taps, frames and condition waits. The game's console
     /// output and the driver's event log are kept (written to $STACKEYES_LOG/&lt;test&gt;.log when that is set).
-    /// Dispose resets the engine, restores the cached config and deletes the folders.
+    /// Dispose resets the engine, restores the cached config and the screen's dpi and deletes the folders.
     /// </summary>
     public sealed class GameDriver : IDisposable
     {
         private static readonly JsonSerializerOptions CopyOptions = new JsonSerializerOptions { IncludeFields = true };
         private readonly string folder;
         private readonly string savedConfig;
+        private readonly float dpi = DisplayMetricsAndroid.Dpi;
 
         private readonly Dictionary<Stone, float> starts = new Dictionary<Stone, float>();
 
@@ -224,6 +226,20 @@ namespace StackEyes.Tests
             return distance / v * 60f;
         }
 
+        /// <summary>A loose stone of the scene's stone pool at (x, y), as the spawners hand them out.</summary>
+        public Stone Stone(float x, float y)
+        {
+            var stone = Find<ListStoneContainer>("Stones").Create(0);
+            stone.SetActive(true);
+            stone.transform.position = new Vector3(x, y, 0);
+            return stone.GetComponent<Stone>();
+        }
+
+        public T Find<T>(string name = null) where T : Component
+        {
+            return Game.Root.GetComponentsInChildren<T>(true).First(c => name == null || c.name == name);
+        }
+
         /// <summary>Copies of an effect template made from now on (CFX_SpawnSystem copies are named after it).</summary>
         public List<GameObject> Watch(string effect)
         {
@@ -235,6 +251,7 @@ namespace StackEyes.Tests
         public void Dispose()
         {
             Engine.Reset();
+            DisplayMetricsAndroid.Dpi = dpi;
             var config = Config;
             var saved = JsonSerializer.Deserialize<StackEyesCustomConfig>(savedConfig, CopyOptions);
             foreach (var field in typeof(StackEyesCustomConfig).GetFields())

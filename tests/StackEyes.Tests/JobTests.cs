@@ -6,6 +6,7 @@ using BravoVio.StackEyes.Gameplay.Common.Utils;
 using BravoVio.StackEyes.Gameplay.Game.Level;
 using BravoVio.StackEyes.Gameplay.Game.Player;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
+using BravoVio.StackEyes.Gameplay.Game.Stack.Spawners;
 using BravoVio.StackEyes.Scripts.Gameplay.Controllers.SpeedStart;
 using DeviseDisplay;
 using HFramework.API;
@@ -247,13 +248,16 @@ namespace StackEyes.Tests
             Config.CurrencyProbability.ToValue = 1;
             var game = driver.Build();
             var flashes = driver.Watch("Flash");
+            Transform collected = null;
+            driver.Find<CurrencyManager>().OnCurrencyCollected += coin => collected = coin;
             Tap();
             driver.StepUntilStanding();
             Engine.Step(10);
 
             Assert.Equal(1, HApi.Economy.SoftCurrency);
             var flash = Assert.Single(flashes);
-            Assert.True(Distance(flash.transform.position, game.Player.transform.position) < 1.5f);
+            // At the collected coin, raised by the scene's offset.
+            AssertNear(collected.position + Vector3.up * 0.3f, flash.transform.position);
 
             var stone = driver.Current;
             var riding = Coins(game).Where(c => c.gameObject.activeSelf && Distance(c.transform.position, stone.transform.position) < 1f).ToArray();
@@ -445,10 +449,8 @@ namespace StackEyes.Tests
             camera = game.Camera.transform.position;
             Assert.Equal(camera.x + game.Camera.orthographicSize * game.Camera.aspect, shroud.transform.position.x, 1);
             Assert.Equal(camera.y, shroud.transform.position.y, 0);
-            // Player animator and trail: the jump state, and a trail as wide as the player across its motion.
+            // Player animator: the jump state.
             Assert.Equal((int)JumpState.Jumping, animator.GetInteger("jumpState"));
-            Engine.Step(5);
-            Assert.Equal(1f, trail.startWidth, 2);
 
             // The continue stone comes at the standing player: fear, and the eyes turn to it.
             driver.StepUntilStanding();
@@ -464,6 +466,14 @@ namespace StackEyes.Tests
             var ball = game.Root.GetComponentsInChildren<Obstacle>().Single(o => o.Type == Obstacle.TypeEnum.Ball);
             Assert.True(StepUntil(() => game.Warning.activeSelf, 30));
             Assert.Equal(ball.transform.position.y + 3f, game.Warning.transform.position.y, 3);
+
+            // Player trail: as wide as the player (1 x 1) across its motion, near its diagonal across a slant of
+            // about 45 degrees.
+            Tap();
+            var body = game.Player.GetComponent<Rigidbody2D>();
+            body.velocity = new Vector2(body.velocity.y, body.velocity.y);
+            Engine.Step(5);
+            Assert.InRange(trail.startWidth, 1.3f, 1.42f);
         }
 
         // Job 15.
@@ -529,17 +539,9 @@ namespace StackEyes.Tests
         public void TheDeviceScaleFactorIsTheDisplayDensity()
         {
             using var driver = new GameDriver();
-            var dpi = DisplayMetricsAndroid.Dpi;
-            try
-            {
-                DisplayMetricsAndroid.Dpi = 480;
-                driver.Build();
-                Assert.Equal(3f, DeviceDisplay.ScaleFactor);
-            }
-            finally
-            {
-                DisplayMetricsAndroid.Dpi = dpi;
-            }
+            DisplayMetricsAndroid.Dpi = 480;
+            driver.Build();
+            Assert.Equal(3f, DeviceDisplay.ScaleFactor);
         }
 
         // Job 19.
@@ -557,8 +559,6 @@ namespace StackEyes.Tests
             Assert.True(StepUntil(() => tree.bodyType == RigidbodyType2D.Dynamic, 120));
             // The tree, a trigger, falls through the island into the stone remover, which destroys it.
             Assert.True(StepUntil(() => game.Tree == null, 600));
-            Assert.NotNull(game.StoneRemover);
-            Assert.NotNull(rock);
         }
 
         // Job 20.

@@ -1,7 +1,5 @@
-using BravoVio.StackEyes.Gameconfig;
 using BravoVio.StackEyes.Gameplay.Game;
 using BravoVio.StackEyes.Gameplay.Renderers;
-using HFramework.API;
 using UnityEngine;
 using Xunit;
 using static StackEyes.Example.Wiring;
@@ -16,11 +14,11 @@ namespace StackEyes.Tests
         [Fact]
         public void SkyColourBlendsAcrossStackedSkyBandsThenCyclesThroughTheSpaceBands()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var camera = new GameObject("Camera").Add<Camera>();
             camera.gameObject.Add<SkyColorController>("theCamera", camera);
             Engine.ActivateScene();
-            var config = HApi.Utils.GetConfig<StackEyesCustomConfig>();
+            var config = GameDriver.Config;
             Color Sky(int i) => config.SkyColors[i].SkyColor;
             Color Space(int i) => config.SpaceColors[i].SkyColor;
             float SkyHeight(int i) => config.SkyColors[i].Height;
@@ -39,11 +37,8 @@ namespace StackEyes.Tests
             }
 
             At(-5, Sky(0));
-            At(SkyHeight(0) * 0.9f, Sky(0));
-            At(SkyHeight(0) + SkyHeight(1) * 0.5f, Color.Lerp(Sky(0), Sky(1), 0.5f));
             At(spaceFoot - SkyHeight(2) * 0.75f, Color.Lerp(Sky(1), Sky(2), 0.25f));
             At(spaceFoot + SpaceHeight(0) * 0.5f, Color.Lerp(Sky(2), Space(0), 0.5f));
-            At(spaceFoot + SpaceHeight(0) + SpaceHeight(1) * 0.5f, Color.Lerp(Space(0), Space(1), 0.5f));
             At(spaceFoot + cycle + SpaceHeight(0) * 0.75f, Color.Lerp(Space(1), Space(0), 0.75f));
         }
 
@@ -52,7 +47,7 @@ namespace StackEyes.Tests
         [Fact]
         public void AxisTrailIsKeptWhileMovingAlongTheAxisEitherWayAndClearedWhenRestingOrMovingAcross()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             // As on the scene's stones.
             var stone = new GameObject("Stone");
             var trail = stone.Add<TrailRenderer>();

@@ -29,7 +29,8 @@ namespace StackEyes.Tests
         [Fact]
         public void TapJumpsThenTheJumpFallsInStagesAndStandsOnLanding()
         {
-            var scene = RuleScene.Game();
+            using var driver = new GameDriver();
+            var scene = driver.Build();
             var states = Record(scene.Jump);
 
             StartWithoutStone(scene, GameDriver.Tap);
@@ -41,7 +42,8 @@ namespace StackEyes.Tests
         [Fact]
         public void QuickSecondTapInTheAirStrongFallsUnderFourTimesGravity()
         {
-            var scene = RuleScene.Game();
+            using var driver = new GameDriver();
+            var scene = driver.Build();
             var states = Record(scene.Jump);
             var body = scene.Player.GetComponent<Rigidbody2D>();
             StartWithoutStone(scene, GameDriver.Tap);
@@ -61,7 +63,8 @@ namespace StackEyes.Tests
         [Fact]
         public void HoldingFromTheJumpFliesSoftlyForAtMostMaxFlyDurationThenFallsSoftly()
         {
-            var scene = RuleScene.Game();
+            using var driver = new GameDriver();
+            var scene = driver.Build();
             var states = Record(scene.Jump);
             var changed = new Dictionary<State, float>();
             scene.Jump.OnStateChanged += state => changed[state] = Time.fixedTime;
@@ -98,7 +101,8 @@ namespace StackEyes.Tests
         /// </summary>
         private static (bool stacked, bool hit) SlideStoneIntoStandingPlayer(float gap)
         {
-            var scene = RuleScene.Game();
+            using var driver = new GameDriver();
+            var scene = driver.Build();
             Engine.Step(10);
             var stacked = false;
             var hit = false;
@@ -107,7 +111,7 @@ namespace StackEyes.Tests
 
             var feet = scene.Player.transform.position.y - 0.5f;
             var y = feet - gap - 0.3f;
-            var stone = RuleScene.Stone(scene, 2f, y);
+            var stone = driver.Stone(2f, y);
             stone.InitMoveConstraints(new Vector3(2f, y), new Vector3(-2f, y));
             stone.Speed = 3f;
             stone.StartMoving();

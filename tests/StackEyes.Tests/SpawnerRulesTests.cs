@@ -1,11 +1,8 @@
-using BravoVio.StackEyes.Gameconfig;
 using BravoVio.StackEyes.Gameplay.Common.Math;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Containers;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Movings;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles;
 using BravoVio.StackEyes.Gameplay.Game.Stack.Spawners;
-using HFramework.API;
-using StackEyes.Example;
 using UnityEngine;
 using Xunit;
 using static StackEyes.Example.Wiring;
@@ -21,7 +18,7 @@ namespace StackEyes.Tests
         [Fact]
         public void GroupSpawnerIsBlockedWithinItsIntervalOfTheLastSpawnAndElseGivesItsProbabilityByIndex()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var group = Group("Group", 2, Keys(0, 0f, 10, 1f));
             Engine.ActivateScene();
             Engine.Step();
@@ -45,7 +42,7 @@ namespace StackEyes.Tests
         [Fact]
         public void DominantSpawnerPicksAnOptionalGroupByCumulativeProbabilityElseItsMainSpawner()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var never = Group("Never", 0, Keys(0, 0f));
             var sometimes = Group("Sometimes", 1, Keys(0, 1f));
             var main = new GameObject("Main").Add<SimpleSpawner>("spawner", Config(Pool("MainPool"), 0.5f));
@@ -65,7 +62,7 @@ namespace StackEyes.Tests
         [Fact]
         public void UniformSpawnerPicksAmongItsGroupsByWeightsThatNeedNotSumToOne()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var first = Group("First", 0, Keys(0, 0.2f));
             var second = Group("Second", 0, Keys(0, 0.2f));
             var uniform = new GameObject("Uniform").Add<UniformGroupSpawner>("spawners", new GroupSpawner[] { first, second },
@@ -90,7 +87,7 @@ namespace StackEyes.Tests
         [Fact]
         public void SpawnerConfigPutsThePathAtTowerHeightPlusHalfTheBoxHeightOrTheBallRadius()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var boxes = new GameObject("Boxes").Add<SimpleSpawner>("spawner", Config(Pool("BoxPool"), 1f));
             var balls = new GameObject("Balls").Add<SimpleSpawner>("spawner", Config(Pool("BallPool", 0.4f), 0f));
             Engine.ActivateScene();
@@ -109,7 +106,7 @@ namespace StackEyes.Tests
         [Fact]
         public void SpawnerConfigMakesLiftedPathsFasterAlongTheLineFromMinToMaxHeightSpeeds()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var config = Config(Pool("Pool"), 1f).Set("extraHeightRange", Range(Keys(0, 0f), Keys(0, 2f)))
                 .Set("maxHeightSpeedRange", Range(Keys(0, 3f), Keys(0, 3f)));
             var spawner = new GameObject("Lifted").Add<SimpleSpawner>("spawner", config);
@@ -130,13 +127,14 @@ namespace StackEyes.Tests
         [Fact]
         public void ContinueStoneSlowerThanTheConfiguredMinimumIsRaisedToExactlyThatMinimum()
         {
-            var scene = RuleScene.Game();
-            var continueSpawner = RuleScene.Find<SimpleSpawner>(scene, "Continue");
-            var min = HApi.Utils.GetConfig<StackEyesCustomConfig>().MinContinueStoneSpeed;
+            using var driver = new GameDriver();
+            var scene = driver.Build();
+            var continueSpawner = driver.Find<SimpleSpawner>("Continue");
+            var min = GameDriver.Config.MinContinueStoneSpeed;
             Stone created = null;
             scene.Spawn.OnStoneCreated += stone => created = stone;
 
-            var config = RuleScene.Field<SpawnerConfig>(continueSpawner, "spawner");
+            var config = Field<SpawnerConfig>(continueSpawner, "spawner");
             config.Set("minHeightSpeedRange", Range(Keys(0, 0.5f), Keys(0, 0.5f)));
             scene.Spawn.SpawnContinueStone();
             Assert.Equal(min, created.Speed);
@@ -153,8 +151,9 @@ namespace StackEyes.Tests
         [Fact]
         public void ExtraStonesComeOneExtraStoneSpawnIntervalApart()
         {
-            var scene = RuleScene.Game();
-            var extras = RuleScene.Find<ListStoneContainer>(scene, "ExtraStones");
+            using var driver = new GameDriver();
+            var scene = driver.Build();
+            var extras = driver.Find<ListStoneContainer>("ExtraStones");
 
             scene.Spawn.SpawnExtraStones();
             Assert.Equal(1, extras.GetSize());

@@ -20,13 +20,14 @@ namespace StackEyes.Tests
         {
             // The scene's stones are 1.6 wide; the centre margin ramps 0.3 -> 0.15 over 40 stones, the previous
             // stone's margin is 0.3.
-            var scene = RuleScene.Game();
-            var stackUp = RuleScene.Find<StackUpController>(scene);
+            using var driver = new GameDriver();
+            var scene = driver.Build();
+            var stackUp = driver.Find<StackUpController>();
             bool? correct = null;
             stackUp.OnStackedUpCorrectly += _ => correct = true;
             stackUp.OnStackedUpWrongly += _ => correct = false;
 
-            Stone Make(float x) => RuleScene.Stone(scene, x, 1f);
+            Stone Make(float x) => driver.Stone(x, 1f);
 
             // As in the game, the judged stone is the newest in the stack and the one before it is the previous.
             bool Judge(float x, int index, Stone previous = null)
@@ -63,7 +64,7 @@ namespace StackEyes.Tests
         [Fact]
         public void StackDepthStepsAndWrapsToTheOtherEndOfItsRange()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var up = new GameObject("Up").Add<StackDepthController>("minDepth", 0f, "maxDepth", 1f, "dDepth", 0.4f);
             var down = new GameObject("Down").Add<StackDepthController>("minDepth", 0f, "maxDepth", 1f, "dDepth", -0.4f);
 
@@ -74,7 +75,7 @@ namespace StackEyes.Tests
         [Fact]
         public void PooledContainerWrapsEveryIndexIntoItsFixedItemsAndResetPutsThemBack()
         {
-            RuleScene.Fresh();
+            using var driver = new GameDriver();
             var prefab = new GameObject("Piece");
             prefab.Add<TransformResettable>();
             Engine.MakePrefab(prefab);
@@ -101,14 +102,15 @@ namespace StackEyes.Tests
         [Fact]
         public void CurrencyManagerResetDeactivatesEveryPooledCoin()
         {
-            var scene = RuleScene.Game();
-            var coins = RuleScene.Find<PooledObjectContainer>(scene, "Coins");
+            using var driver = new GameDriver();
+            driver.Build();
+            var coins = driver.Find<PooledObjectContainer>("Coins");
             for (var i = 0; i < coins.GetSize(); i++)
             {
                 coins.Get(i).SetActive(true);
             }
 
-            RuleScene.Find<CurrencyManager>(scene).Reset();
+            driver.Find<CurrencyManager>().Reset();
 
             Assert.All(Enumerable.Range(0, coins.GetSize()), i => Assert.False(coins.Get(i).activeSelf));
         }
