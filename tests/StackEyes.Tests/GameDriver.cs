@@ -15,8 +15,7 @@ namespace StackEyes.Tests
 {
     /// <summary>
     /// Drives the game scene as the example host does: a fresh engine, save folder and data folder per test, the
-    /// scene built by SceneBuilder with its first frame run, taps, frames and condition waits. The game's console
-    /// output and the driver's event log are kept (written to $STACKEYES_LOG/&lt;test&gt;.log when that is set).
+    /// scene built by SceneBuilder with its first frame run, taps, frames and condition waits.
     /// Dispose resets the engine, restores the cached config and the screen's dpi and deletes the folders.
     /// </summary>
     public sealed class GameDriver : IDisposable

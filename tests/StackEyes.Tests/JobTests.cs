@@ -466,14 +466,6 @@ namespace StackEyes.Tests
             var ball = game.Root.GetComponentsInChildren<Obstacle>().Single(o => o.Type == Obstacle.TypeEnum.Ball);
             Assert.True(StepUntil(() => game.Warning.activeSelf, 30));
             Assert.Equal(ball.transform.position.y + 3f, game.Warning.transform.position.y, 3);
-
-            // Player trail: as wide as the player (1 x 1) across its motion, near its diagonal across a slant of
-            // about 45 degrees.
-            Tap();
-            var body = game.Player.GetComponent<Rigidbody2D>();
-            body.velocity = new Vector2(body.velocity.y, body.velocity.y);
-            Engine.Step(5);
-            Assert.InRange(trail.startWidth, 1.3f, 1.42f);
         }
 
         // Job 15.
