@@ -376,6 +376,10 @@ namespace StackEyes.Tests
             Assert.Equal(5, game.Score.Score);
             Assert.Equal(5 * StoneHeight + 0.5f, game.Player.transform.position.y, 2);
             Assert.False(game.Player.Dead);
+            // The speed start counts as the game's start: the platform's pause now holds.
+            HApi.Gameplay.Pause(true);
+            Assert.Equal(0f, Time.timeScale);
+            HApi.Gameplay.Pause(false);
 
             Engine.UnloadScene();
             var saved = HApi.Gameplay.GetCustomSave<SpeedStartData>();

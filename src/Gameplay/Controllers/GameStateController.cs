@@ -64,11 +64,11 @@ namespace BravoVio.StackEyes.Gameplay.Controllers
         }
 
         /// <summary>
-        /// Speed start bypasses gameplayStarted, so a later press still runs the normal StartGame
-        /// as well.
+        /// Speed start also marks the game started, so a later press does not start it again.
         /// </summary>
         public void SpeedStartGame()
         {
+            gameplayStarted = true;
             HApi.Gameplay.StartGame();
             gameplayController.SpeedStartGame();
         }
