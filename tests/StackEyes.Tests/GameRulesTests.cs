@@ -111,6 +111,16 @@ namespace StackEyes.Tests
 
             HApi.Gameplay.Pause(false);
             Assert.Equal(slowed, Time.timeScale);
+
+            // Nor may the speed-up ramp raise the scale while paused; it goes on after the pause.
+            time.SpeedUp();
+            Engine.Step(2);
+            HApi.Gameplay.Pause(true);
+            Engine.Step(5);
+            Assert.Equal(0f, Time.timeScale);
+            HApi.Gameplay.Pause(false);
+            Engine.Step(10);
+            Assert.Equal(1f, Time.timeScale, 3);
         }
 
         [Fact]
@@ -130,6 +140,8 @@ namespace StackEyes.Tests
             Assert.Equal(0.3f, Time.timeScale, 3);
             Assert.Equal(0.006f, Time.fixedDeltaTime, 4);
 
+            // A slow-down started while slowed still returns to the normal scale.
+            time.SlowDown();
             time.SpeedUp();
             Engine.Step(4);
             Assert.Equal(0.55f, Time.timeScale, 3);

@@ -25,9 +25,9 @@ namespace BravoVio.StackEyes.Gameplay.Controllers.Misc
         
         private IEnumerator SlowDownCoroutine()
         {
-            // The scale when the slow-down starts is saved as the target SpeedUp returns to; it
-            // stays 0 until a first SlowDown.
-            defaultTimeScale = Time.timeScale;
+            // The highest scale a slow-down starts from is saved as the target SpeedUp returns
+            // to, so one started while already slowed keeps it; it stays 0 until a first SlowDown.
+            defaultTimeScale = Mathf.Max(defaultTimeScale, Time.timeScale);
             
             while (Time.timeScale > minTimeScale)
             {
@@ -55,6 +55,13 @@ namespace BravoVio.StackEyes.Gameplay.Controllers.Misc
         {
             while (Time.timeScale < defaultTimeScale)
             {
+                // A pause holds the ramp until the paused scale is restored.
+                if (Time.timeScale == 0)
+                {
+                    yield return null;
+                    continue;
+                }
+
                 Time.timeScale += speedUpStep;
                 Time.fixedDeltaTime = 0.02f * Time.timeScale;
 
