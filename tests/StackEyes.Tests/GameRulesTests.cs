@@ -38,6 +38,13 @@ namespace StackEyes.Tests
             score.IncreaseMultiplayer();
             Assert.Equal(2, score.Multiplier);
 
+            // So does a new round's reset after the max.
+            score.IncreaseMultiplayer();
+            score.IncreaseMultiplayer();
+            score.Reset();
+            score.IncreaseMultiplayer();
+            Assert.Equal(2, score.Multiplier);
+
             // A max of 1 turns the multiplier off.
             GameDriver.Config.MaxPerfectMultiplier = 1;
             score = driver.Restart().Score;

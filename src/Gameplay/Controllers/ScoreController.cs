@@ -60,8 +60,9 @@ namespace BravoVio.StackEyes.Gameplay.Controllers
 
         public void Reset()
         {
-            // maxMultiplierReached and highScoreReached are not cleared here.
+            // highScoreReached is not cleared here, so the high score is raised once per session.
             multiplier = 1;
+            maxMultiplierReached = false;
             score = 0;
         }
 
