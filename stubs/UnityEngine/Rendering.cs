@@ -197,11 +197,6 @@ namespace UnityEngine
         public static int NameToLayer(string layerName) => layerName == "Layer4" ? 12 : -1;
     }
 
-    /// <summary>Unity's terrain tree component; only its presence is checked.</summary>
-    public class Tree : Component
-    {
-    }
-
     public enum KeyCode
     {
         None = 0,

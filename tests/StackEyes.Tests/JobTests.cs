@@ -547,6 +547,15 @@ namespace StackEyes.Tests
             using var driver = new GameDriver();
             var game = driver.Build();
             var tree = game.Tree.GetComponent<Rigidbody2D>();
+            // Another tree beside it does not release it.
+            var neighbour = new GameObject("Neighbour");
+            neighbour.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            neighbour.AddComponent<BoxCollider2D>().isTrigger = true;
+            neighbour.AddComponent<Tree>();
+            neighbour.transform.position = game.Tree.transform.position + Vector3.right * 0.5f;
+            Engine.Step(10);
+            Assert.Equal(RigidbodyType2D.Kinematic, tree.bodyType);
+
             var rock = new GameObject("Rock");
             rock.AddComponent<Rigidbody2D>();
             rock.AddComponent<BoxCollider2D>();

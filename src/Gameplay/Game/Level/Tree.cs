@@ -23,9 +23,8 @@ namespace BravoVio.StackEyes.Gameplay.Game.Level
 
         void OnTriggerEnter2D(Collider2D other)
         {
-            // Any trigger without the checked component releases the tree; once dynamic it stays
-            // so.
-            if (other.GetComponent<UnityEngine.Tree>() == null)
+            // Any trigger but another tree releases the tree; once dynamic it stays so.
+            if (other.GetComponent<Tree>() == null)
             {
                 rigidBody.bodyType = RigidbodyType2D.Dynamic;
             }
