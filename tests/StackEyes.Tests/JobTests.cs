@@ -272,6 +272,13 @@ namespace StackEyes.Tests
             }
 
             Assert.Equal(1, HApi.Economy.SoftCurrency);
+
+            // A new coin keeps its own layer through its first Init, which comes before its Start.
+            var coin = UnityEngine.Object.Instantiate(Coins(game).First(c => !c.gameObject.activeSelf).gameObject);
+            coin.layer = 10;
+            coin.SetActive(true);
+            coin.GetComponent<CurrencyController>().Init(stone, Vector3.up);
+            Assert.Equal(10, coin.layer);
         }
 
         // Job 9.

@@ -51,12 +51,8 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
             animator = GetComponent<Animator>();
             rigidBody = GetComponent<Rigidbody2D>();
             theCollider = GetComponent<Collider2D>();
-        }
-
-        private void Start()
-        {
-            // Captured in Start so Reset can restore the layer after a drop has moved it to
-            // "Layer4".
+            // Captured in Awake, before any Init, so Reset can restore the layer after a drop has
+            // moved it to "Layer4".
             defaultLayer = gameObject.layer;
         }
 
