@@ -198,6 +198,12 @@ namespace StackEyes.Tests
             Assert.All(extras, s => Assert.True(s.StackedUp));
             // Stacked extra stones shine.
             Assert.True(StepUntil(() => extras.Any(s => s.GetComponentsInChildren<Star>().Single().State == Star.StateEnum.Shown), 300));
+
+            // Reset for reuse, as a spawner does, a stone is plain again.
+            stone.ResetWithChildren();
+            extras[0].ResetWithChildren();
+            Assert.Same(stone.GetSpriteCollection().Sprites[0], stone.GetComponent<SpriteRenderer>().sprite);
+            Assert.False(extras[0].Extra);
         }
 
         // Job 7.

@@ -82,6 +82,8 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
             stackedUp = false;
             shouldStackUpPerfectly = false;
             damageLevel = 0;
+            perfect = false;
+            extra = false;
             base.Reset();
         }
 
