@@ -220,7 +220,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
 
             if (State == StateEnum.SoftFlying)
             {
-                if (rigidBody.velocity.y > minFreeFallHoldDuration)
+                if (rigidBody.velocity.y > flyVelocity)
                 {
                     State = StateEnum.FreeFalling;
                 }
