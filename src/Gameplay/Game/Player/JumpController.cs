@@ -385,7 +385,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
         public void SpeedStartJump(int stonesAmount)
         {
             rigidBody.velocity = Vector2.up * (stonesAmount * speedStartRatio);
-            State = StateEnum.ExtraJumping;
+            State = StateEnum.SpeedJumping;
         }
 
         public void MakeExtraJumpable()
