@@ -15,7 +15,7 @@ namespace StackEyes.Tests
 {
     /// <summary>
     /// Drives the game scene as the example host does: a fresh engine, save folder and data folder per test, the
-    /// scene built by SceneBuilder with its first frame run, taps, frames and condition waits.
+    /// scene built by SceneBuilder with a fixed random seed and its first frame run, taps, frames and condition waits.
     /// Dispose resets the engine, restores the cached config and the screen's dpi and deletes the folders.
     /// </summary>
     public sealed class GameDriver : IDisposable
@@ -51,6 +51,8 @@ namespace StackEyes.Tests
         public GameScene Build()
         {
             Game = SceneBuilder.BuildGame();
+            // The game seeds its random numbers from the clock in Awake; a fixed seed makes each test play the same.
+            UnityEngine.Random.InitState(0);
             Engine.Step();
             // Where each stone starts is one end of its path.
             Game.Spawn.OnStoneCreated += stone => starts[stone] = Mathf.Abs(stone.transform.position.x);

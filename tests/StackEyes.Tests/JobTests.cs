@@ -47,6 +47,16 @@ namespace StackEyes.Tests
             var x = Mathf.Abs(stone.transform.position.x);
             Engine.Step(10);
             Assert.True(Mathf.Abs(stone.transform.position.x) < x - 0.3f, "the start stone slides toward the tower");
+
+            // Each launch seeds its own random spawns.
+            float Launch()
+            {
+                Engine.UnloadScene();
+                SceneBuilder.BuildGame();
+                return UnityEngine.Random.value;
+            }
+
+            Assert.NotEqual(Launch(), Launch());
         }
 
         // Job 2.

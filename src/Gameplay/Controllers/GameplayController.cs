@@ -50,9 +50,8 @@ namespace BravoVio.StackEyes.Gameplay.Controllers
 
         void Awake()
         {
-    	    // Seeded from whole seconds since startup, so two launches that reach Awake within the
-    	    // same second get the same random sequence.
-    	    Random.InitState(Mathf.RoundToInt(Time.realtimeSinceStartup));
+    	    // Seeded from the clock, so each launch gets its own random sequence.
+    	    Random.InitState((int)System.DateTime.Now.Ticks);
         }
 
 
