@@ -409,6 +409,15 @@ namespace DG.Tweening
         }
     }
 
+    public static class DOVirtual
+    {
+        /// <summary>Calls back once the delay has passed, in scaled time (the game passes ignoreTimeScale false).</summary>
+        public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale)
+        {
+            return DOTween.Sequence().SetDelay(delay).OnComplete(callback);
+        }
+    }
+
     public static class ShortcutExtensions
     {
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)

@@ -1,3 +1,4 @@
+using BravoVio.StackEyes.Gameplay.Animations;
 using BravoVio.StackEyes.Gameplay.Game;
 using BravoVio.StackEyes.Gameplay.Renderers;
 using UnityEngine;
@@ -7,7 +8,8 @@ using static StackEyes.Example.Wiring;
 namespace StackEyes.Tests
 {
     /// <summary>
-    /// The looks that follow rules: the sky colour by camera height and when a stone's trail is cleared.
+    /// The looks that follow rules: the sky colour by camera height, when a stone's trail is cleared and how a
+    /// scale showable comes into view.
     /// </summary>
     public class LooksRulesTests
     {
@@ -72,6 +74,35 @@ namespace StackEyes.Tests
             Assert.Equal(5, ClearsOver(5, Vector3.zero));
             Assert.Equal(0, ClearsOver(5, new Vector3(0.05f, 0, 0)));
             Assert.Equal(5, ClearsOver(5, new Vector3(0, 0.05f, 0)));
+        }
+
+        [Fact]
+        public void ScaleShowableGrowsSlidingInFromItsShownSizeAndReportsOnceWhetherItMovesOrNot()
+        {
+            using var driver = new GameDriver();
+            ScaleShowable Showable(bool move)
+            {
+                var badge = new GameObject("Badge");
+                badge.transform.localScale = new Vector3(2, 1, 1);
+                badge.Add<SpriteRenderer>();
+                return badge.Add<ScaleShowable>("showDuration", 0.5f, "moveByX", move, "moveByY", move);
+            }
+
+            var sliding = Showable(true);
+            var growing = Showable(false);
+            Engine.ActivateScene();
+            var shown = 0;
+            sliding.OnShown += () => shown++;
+            growing.OnShown += () => shown += 10;
+
+            sliding.Show();
+            growing.Show();
+            // Slides from its shown size times its scale: 2 wide at x scale 2, 1 high at y scale 1.
+            Assert.Equal(new Vector3(4, 1, 0), sliding.transform.position);
+            Engine.Step(40);
+            Assert.Equal(Vector3.zero, sliding.transform.position);
+            Assert.Equal(new Vector3(2, 1, 1), growing.transform.localScale);
+            Assert.Equal(11, shown);
         }
     }
 }

@@ -45,6 +45,11 @@ namespace BravoVio.StackEyes.Gameplay.Animations
 		{
 			hidden = false;
 
+			// Bounds are read at the show scale, before the scaled axes start from zero.
+			transform.localScale = showScale;
+			var width = theRenderer.bounds.max.x - theRenderer.bounds.min.x;
+			var height = theRenderer.bounds.max.y - theRenderer.bounds.min.y;
+
 			// Unscaled axes start at full size; Z is forced to 1.
 			transform.localScale = new Vector3(scaleByX ? 0 : showScale.x, scaleByY ? 0 : showScale.y, 1);
 			if (scaleByX)
@@ -56,15 +61,11 @@ namespace BravoVio.StackEyes.Gameplay.Animations
 
 				if (moveByX)
 				{
-					// Bounds are read after scale is zeroed on this axis, so width may be near
-					// zero here.
-					var width = theRenderer.bounds.max.x - theRenderer.bounds.min.x;
 					transform
 						.DOMoveX(showScale.x * width, showDuration)
 						.From()
 						.SetEase(showEase)
-						.SetDelay(showDelay)
-						.OnComplete(ProcessOnComplete);
+						.SetDelay(showDelay);
 				}
 			}
 			if (scaleByY)
@@ -76,15 +77,16 @@ namespace BravoVio.StackEyes.Gameplay.Animations
 
 				if (moveByY)
 				{
-					var height = theRenderer.bounds.max.y - theRenderer.bounds.min.y;
 					transform
 						.DOMoveY(showScale.y * height, showDuration)
 						.From()
 						.SetEase(showEase)
-						.SetDelay(showDelay)
-						.OnComplete(ProcessOnComplete);
+						.SetDelay(showDelay);
 				}
 			}
+
+			// One call when the show ends, whichever axes move.
+			DOVirtual.DelayedCall(showDelay + showDuration, ProcessOnComplete, false);
 		}
 
 		private void ProcessOnComplete()
