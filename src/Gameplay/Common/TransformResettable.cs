@@ -23,7 +23,9 @@ namespace BravoVio.StackEyes.Gameplay.Common
 			startScale = transform.localScale;
 		}
 
-		public void Reset()
+		// Implemented explicitly, so the editor's Reset message, sent before Awake has captured anything,
+		// does not reach it.
+		void IResettable.Reset()
 		{
 			if (resetPosition)
 			{
