@@ -22,6 +22,8 @@ namespace BravoVio.StackEyes.Gameplay.Controllers.Misc
 
         public void FadeIn()
         {
+            // A fade still running is stopped, so the two fades never write the alpha together.
+            StopAllCoroutines();
             StartCoroutine(FadeInCoroutine());
         }
 
@@ -51,6 +53,7 @@ namespace BravoVio.StackEyes.Gameplay.Controllers.Misc
 
         public void FadeOut()
         {
+            StopAllCoroutines();
             StartCoroutine(FadeOutCoroutine());
         }
 
