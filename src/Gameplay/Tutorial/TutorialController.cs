@@ -343,11 +343,15 @@ namespace BravoVio.StackEyes.Gameplay.Tutorial
 
         private void InitObstacleTutorial(TextMesh text, Obstacle target)
         {
-            // A second call before EndPhase replaces the reference, and only the last target gets
-            // its depth offset removed.
+            // A second call before EndPhase first puts the earlier target back at its depth.
+            if (targetToFollow != null)
+            {
+                targetToFollow.transform.position -= obstacleDepthOffset;
+            }
+
             targetToFollow = target;
-            // This moves the target 10 units along -z. EndPhase subtracts the same offset, so each
-            // call must be matched by exactly one EndPhase.
+            // This moves the target 10 units along -z. EndPhase, or the next call, subtracts the
+            // same offset.
             targetToFollow.transform.position += obstacleDepthOffset;
 
             // The text keeps its own x and z and takes only the target's height, plus textOffset.
