@@ -19,6 +19,8 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
+
+        public void StopCoroutine(Coroutine routine) => routine.done = true;
     }
 
     public class YieldInstruction

@@ -18,6 +18,8 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
         [SerializeField] private float warningDisplayTime = 2f;
         [SerializeField] private float warningDelay = 0.3f;
 
+        private Coroutine hideWarning;
+
         private void Start()
         {
             obstacleWarning.SetActive(false);
@@ -49,9 +51,14 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
 
             warning.transform.position = position;
             warning.SetActive(true);
-            // Each obstacle gets its own hide timer; with overlapping spawns an earlier timer can
+            // The latest warning's hide timer replaces an earlier one, so an earlier timer cannot
             // hide the marker while a later warning is still due.
-            StartCoroutine(HideWarning(warning, displayDuration));
+            if (hideWarning != null)
+            {
+                StopCoroutine(hideWarning);
+            }
+
+            hideWarning = StartCoroutine(HideWarning(warning, displayDuration));
         }
 
         private IEnumerator HideWarning(GameObject warning, float displayTime)
