@@ -130,6 +130,7 @@ namespace BravoVio.StackEyes.Screenshots
             screenShot.ReadPixels(new Rect(0, 0, (int)resolution.x, (int)resolution.y), 0, 0);
 
             SaveScreenshot(GetScreenShotName(type), screenShot);
+            Destroy(screenShot);
 
             // The camera and the active target are detached before the texture is destroyed.
             Clear(renderTexture);
