@@ -31,7 +31,7 @@ namespace StackEyes.Tests
         {
             Engine.Reset();
             EffectProbe.Copies.Clear();
-            folder = Directory.CreateTempSubdirectory("StackEyesJobs").FullName;
+            folder = Directory.CreateTempSubdirectory("StackEyesTests").FullName;
             Application.persistentDataPath = Path.Combine(folder, "PersistentData");
             Application.dataPath = Path.Combine(folder, "Game", "Assets");
             Directory.CreateDirectory(Application.dataPath);

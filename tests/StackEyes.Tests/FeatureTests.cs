@@ -19,15 +19,14 @@ using JumpState = BravoVio.StackEyes.Gameplay.Game.Player.JumpController.StateEn
 namespace StackEyes.Tests
 {
     /// <summary>
-    /// One test per job of the plan: the scene built as the example builds it, driven by taps, keys, host
+    /// One test for each feature: the scene built as the example builds it, driven by taps, keys, host
     /// commands and frames, checked against what the game's own code computed.
     /// </summary>
-    public class JobTests
+    public class FeatureTests
     {
         /// <summary>The height of the scene's stones (SceneBuilder).</summary>
         private const float StoneHeight = 0.6f;
 
-        // Job 1.
         [Fact]
         public void FirstTapJumpsSlidesInTheStartStoneAndStartsTheRun()
         {
@@ -59,7 +58,6 @@ namespace StackEyes.Tests
             Assert.NotEqual(Launch(), Launch());
         }
 
-        // Job 2.
         [Fact]
         public void LandingOnTheMovingStoneStacksItAndTheCameraFollowsTheTower()
         {
@@ -82,7 +80,6 @@ namespace StackEyes.Tests
             Assert.True(game.Camera.orthographicSize > zoom, "the camera zooms out as the tower grows");
         }
 
-        // Job 3.
         [Fact]
         public void DeathEndsTheRunOnALateTapKeepingTheBestOrContinuesWhenCustomized()
         {
@@ -124,7 +121,6 @@ namespace StackEyes.Tests
             Assert.Equal(JumpState.Standing, driver.Jump);
         }
 
-        // Job 4.
         [Fact]
         public void HittingASpikyStoneKillsWithKnockBackAndAHitEffect()
         {
@@ -150,7 +146,6 @@ namespace StackEyes.Tests
             Assert.True(Distance(hit.transform.position, body.position) < 1f);
         }
 
-        // Job 5.
         [Fact]
         public void AnObstaclePassingUnderTheJumpingPlayerDeactivatesAndTheNextPieceSpawns()
         {
@@ -174,7 +169,6 @@ namespace StackEyes.Tests
             Assert.False(driver.Current.StackedUp);
         }
 
-        // Job 6.
         [Fact]
         public void APerfectStackRaisesTheMultiplierAndAtTheMaximumSlowsTimeForExtraStonesAndTheExtraJumpBonus()
         {
@@ -216,7 +210,6 @@ namespace StackEyes.Tests
             Assert.False(extras[0].Extra);
         }
 
-        // Job 7.
         [Fact]
         public void HoldFliesSoftlyAndAQuickSecondTapFallsHardDamagingShakingAndCrashingFragiles()
         {
@@ -255,7 +248,6 @@ namespace StackEyes.Tests
             Assert.Same(fragile.GetSpriteCollection().Sprites.Last(), fragile.GetComponent<SpriteRenderer>().sprite);
         }
 
-        // Job 8.
         [Fact]
         public void CoinsOnStonesAreCollectedIntoSoftCurrencyWithAFlashAndDropWhenThePlayerDies()
         {
@@ -297,7 +289,6 @@ namespace StackEyes.Tests
             Assert.Equal(10, coin.layer);
         }
 
-        // Job 9.
         [Fact]
         public void TheHighscoreMarkerSitsAtTheBestHeightAndFireworksFireWhenItIsBeaten()
         {
@@ -327,7 +318,6 @@ namespace StackEyes.Tests
             Assert.True(Distance(fireworks[0].transform.position, game.Player.transform.position) < 3f);
         }
 
-        // Job 10.
         [Fact]
         public void ContinuePutsThePlayerBackOnTheTowerAndTheNextJumpBringsAContinueStone()
         {
@@ -357,7 +347,6 @@ namespace StackEyes.Tests
             Assert.NotEqual(8, game.Tutorial.GetInteger("phase"));
         }
 
-        // Job 11.
         [Fact]
         public void PauseFreezesTimeAndPositionsAndResumeRestoresThem()
         {
@@ -381,7 +370,6 @@ namespace StackEyes.Tests
             Assert.NotEqual(stone, driver.Current.transform.position);
         }
 
-        // Job 12.
         [Fact]
         public void SpeedStartShowsForAGoodAverageStartsHighAndSavesTheNewAverage()
         {
@@ -410,7 +398,6 @@ namespace StackEyes.Tests
             Assert.Equal((3 * 5.5f + 5) / 4, saved.avarageScore, 3);
         }
 
-        // Job 13.
         [Fact]
         public void TutorialPhasesAdvanceAndTheSoftFallHintSlowsTimeWithAFade()
         {
@@ -441,7 +428,6 @@ namespace StackEyes.Tests
             Assert.True(StepUntil(() => Time.timeScale == 1f && game.Fade.color.a == 0f, 120));
         }
 
-        // Job 14.
         [Fact]
         public void LooksFollowTheHeightTheJumpAndTheApproachingPieces()
         {
@@ -495,7 +481,6 @@ namespace StackEyes.Tests
             Assert.Equal(ball.transform.position.y + 3f, game.Warning.transform.position.y, 3);
         }
 
-        // Job 15.
         [Fact]
         public void TheGameMusicStarts()
         {
@@ -506,7 +491,6 @@ namespace StackEyes.Tests
             Assert.Equal("StackEyesTheme", HApi.Gameplay.CurrentMusic.name);
         }
 
-        // Job 16.
         [Fact]
         public void KeyKWritesAScreenshotForEachDeviceSize()
         {
@@ -527,7 +511,6 @@ namespace StackEyes.Tests
             }
         }
 
-        // Job 17.
         [Fact]
         public void BasicsAndSequencesTweenTheirTargets()
         {
@@ -553,7 +536,6 @@ namespace StackEyes.Tests
             Assert.Equal(1f, target.localScale.y, 1);
         }
 
-        // Job 18.
         [Fact]
         public void TheDeviceScaleFactorIsTheDisplayDensity()
         {
@@ -563,7 +545,6 @@ namespace StackEyes.Tests
             Assert.Equal(3f, DeviceDisplay.ScaleFactor);
         }
 
-        // Job 19.
         [Fact]
         public void TheTreeFallsWhenTouchedAndTheStoneRemoverDestroysIt()
         {
@@ -589,7 +570,6 @@ namespace StackEyes.Tests
             Assert.True(StepUntil(() => game.Tree == null, 600));
         }
 
-        // Job 20.
         [Fact]
         public void ConfigTurnsOffSoftAndStrongFallsAndSpeedsUpTheStones()
         {
