@@ -26,7 +26,7 @@ namespace StackEyes.Tests
             scene.Stack.AddStone(stone);
             for (var i = 0; i < 5; i++)
             {
-                score.IncreaseMultiplayer();
+                score.IncreaseMultiplier();
             }
 
             Assert.Equal(4, score.Multiplier);
@@ -35,20 +35,20 @@ namespace StackEyes.Tests
             score.ClearMultiplier();
             Assert.Equal(1, score.Multiplier);
             Assert.False(score.MaxMultiplierReached);
-            score.IncreaseMultiplayer();
+            score.IncreaseMultiplier();
             Assert.Equal(2, score.Multiplier);
 
             // So does a new round's reset after the max.
-            score.IncreaseMultiplayer();
-            score.IncreaseMultiplayer();
+            score.IncreaseMultiplier();
+            score.IncreaseMultiplier();
             score.Reset();
-            score.IncreaseMultiplayer();
+            score.IncreaseMultiplier();
             Assert.Equal(2, score.Multiplier);
 
             // A max of 1 turns the multiplier off.
             GameDriver.Config.MaxPerfectMultiplier = 1;
             score = driver.Restart().Score;
-            score.IncreaseMultiplayer();
+            score.IncreaseMultiplier();
             Assert.Equal(1, score.Multiplier);
         }
 

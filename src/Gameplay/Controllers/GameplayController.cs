@@ -125,7 +125,7 @@ namespace BravoVio.StackEyes.Gameplay.Controllers
             }
             else if (stone.ShouldStackUpPerfectly)
             {
-                scoreController.IncreaseMultiplayer();
+                scoreController.IncreaseMultiplier();
                 scoreController.IncreaseScoreByMultiplier();
                 
                 // At the max multiplier, time is slowed and extra stones are spawned in place of

@@ -66,7 +66,7 @@ namespace BravoVio.StackEyes.Gameplay.Controllers
             score = 0;
         }
 
-        public void IncreaseMultiplayer()
+        public void IncreaseMultiplier()
         {
             // A max of 1 or less turns multipliers off; once the max is reached the multiplier
             // stops rising until cleared.

@@ -61,7 +61,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
         /// <summary>
         /// Gravity factor for the current state; 1 means plain physics gravity.
         /// </summary>
-        public float Multiplayer
+        public float Multiplier
         {
             get
             {

@@ -182,7 +182,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
             }
 
             var verticalVelocityDelta = playerBody.velocity.y * Time.deltaTime;
-            var verticalAccelerationDelta = Physics2D.gravity.y * playerJumpController.Multiplayer * Time.deltaTime;
+            var verticalAccelerationDelta = Physics2D.gravity.y * playerJumpController.Multiplier * Time.deltaTime;
 
             // Constant-acceleration displacement d = v·n + a·n²/2 in per-frame steps, with gravity
             // scaled by the jump controller's multiplier.

@@ -71,14 +71,14 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
 			lastSpawnIndex = index;
 		}
 
-        public void ModifySpawnProbability(float multiplayer, FloatRange range, int fromIndex)
+        public void ModifySpawnProbability(float multiplier, FloatRange range, int fromIndex)
         {
-            spawnProbability.ModifyValues(multiplayer, range, fromIndex);
+            spawnProbability.ModifyValues(multiplier, range, fromIndex);
         }
 
-        public void ModifySpawnInterval(float multiplayer, FloatRange range, int fromIndex)
+        public void ModifySpawnInterval(float multiplier, FloatRange range, int fromIndex)
         {
-            spawnInterval.ModifyValues(multiplayer, range, fromIndex);
+            spawnInterval.ModifyValues(multiplier, range, fromIndex);
         }
 
         /// <summary>

@@ -26,9 +26,9 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
 		/// <summary>
 		/// The multiplier is applied from fromIndex onward, clamped to allowedSpeed.
 		/// </summary>
-		public override void ModifySpeed(float multiplayer, FloatRange allowedSpeed, int fromIndex)
+		public override void ModifySpeed(float multiplier, FloatRange allowedSpeed, int fromIndex)
 		{
-			spawner.ModifySpeed(multiplayer, allowedSpeed, fromIndex);
+			spawner.ModifySpeed(multiplier, allowedSpeed, fromIndex);
 		}
 
 		public override void MoveAllIndicies(int fromIndex, int toIndex)

@@ -24,7 +24,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
         /// </summary>
         public abstract Obstacle Spawn(float leftBound, float rightBound, float height, int index, bool forceStandard);
 
-        public virtual void ModifySpeed(float multiplayer, FloatRange allowedSpeed, int fromIndex)
+        public virtual void ModifySpeed(float multiplier, FloatRange allowedSpeed, int fromIndex)
         {
         }
 

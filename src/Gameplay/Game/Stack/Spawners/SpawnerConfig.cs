@@ -45,10 +45,10 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
             extraHeightRange.MoveIndicies(fromIndex, toIndex);
         }
         
-        public void ModifySpeed(float multiplayer, FloatRange allowedSpeed, int fromIndex)
+        public void ModifySpeed(float multiplier, FloatRange allowedSpeed, int fromIndex)
         {
-            minHeightSpeedRange.ModifyValues(multiplayer, allowedSpeed, fromIndex);
-            maxHeightSpeedRange.ModifyValues(multiplayer, allowedSpeed, fromIndex);
+            minHeightSpeedRange.ModifyValues(multiplier, allowedSpeed, fromIndex);
+            maxHeightSpeedRange.ModifyValues(multiplier, allowedSpeed, fromIndex);
         }
 
         public Obstacle Spawn(float leftBound, float rightBound, float height, int index, bool forceStandard)

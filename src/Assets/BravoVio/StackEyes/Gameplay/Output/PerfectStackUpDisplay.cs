@@ -28,18 +28,18 @@ namespace Assets.BravoVio.StackEyes.Gameplay.Output
 
         private void OnEnable()
         {
-            scoreController.OnMultiplierUpdated += ProcessMultiplayerUpdated;
+            scoreController.OnMultiplierUpdated += ProcessMultiplierUpdated;
         }
 
         private void OnDisable()
         {
             if (scoreController != null)
             {
-                scoreController.OnMultiplierUpdated -= ProcessMultiplayerUpdated;
+                scoreController.OnMultiplierUpdated -= ProcessMultiplierUpdated;
             }
         }
 
-        private void ProcessMultiplayerUpdated()
+        private void ProcessMultiplierUpdated()
         {
             if (scoreController.Multiplier > 1)
             {
