@@ -37,11 +37,11 @@ namespace StackEyes.Tests
         }
 
         [Fact]
-        public void ExtendedValueControllerMoveIndiciesShiftsTheKeyAndAllLaterKeysByTheSameDelta()
+        public void ExtendedValueControllerMoveIndicesShiftsTheKeyAndAllLaterKeysByTheSameDelta()
         {
             var keys = Keys(5, 1f, 10, 2f, 20, 4f);
 
-            keys.MoveIndicies(0, 8);
+            keys.MoveIndices(0, 8);
 
             Assert.Equal(1f, keys.GetValue(8));
             Assert.Equal(2f, keys.GetValue(13), 4);
@@ -49,12 +49,12 @@ namespace StackEyes.Tests
             Assert.Equal(4f, keys.GetValue(23));
 
             // Only the moved key and those after it shift: 8, 13, 23 become 8, 15, 25.
-            keys.MoveIndicies(1, 15);
+            keys.MoveIndices(1, 15);
             Assert.Equal(2f, keys.GetValue(15), 4);
             Assert.Equal(3f, keys.GetValue(20), 4);
 
             // A key index past the end is ignored.
-            keys.MoveIndicies(3, 0);
+            keys.MoveIndices(3, 0);
             Assert.Equal(4f, keys.GetValue(25));
             Assert.Equal(1f, keys.GetValue(8));
         }

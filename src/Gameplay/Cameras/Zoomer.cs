@@ -36,7 +36,7 @@ namespace BravoVio.StackEyes.Gameplay.Cameras
         }
 
         /// <summary>
-        /// Shifts where the zoom ramp ends, as SpawnController.MoveSpawnBoundsIndicies does for the bounds.
+        /// Shifts where the zoom ramp ends, as SpawnController.MoveSpawnBoundsIndices does for the bounds.
         /// </summary>
         public void MoveZoomIndex(int toIndex)
         {

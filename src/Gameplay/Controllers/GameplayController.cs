@@ -106,9 +106,9 @@ namespace BravoVio.StackEyes.Gameplay.Controllers
             // Once the score passes the max threshold the soft-fall tutorial stays off; between
             // min and max it is shown for this stone.
             if(scoreController.Score > HApi.Utils.GetConfig<StackEyesCustomConfig>().MaxSoftFallTutorial){
-                tutorialController.SoftFallTutoriallOff();
+                tutorialController.SoftFallTutorialOff();
             }else if(scoreController.Score > HApi.Utils.GetConfig<StackEyesCustomConfig>().MinSoftFallTutorial){
-                tutorialController.SoftFallTutoriallOn(stone);
+                tutorialController.SoftFallTutorialOn(stone);
             }
 
             // Extra stones pay the bonus multiplier and then reset the multiplier, ending the

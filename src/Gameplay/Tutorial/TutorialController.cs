@@ -114,7 +114,7 @@ namespace BravoVio.StackEyes.Gameplay.Tutorial
         private void Awake()
         {
             animator = GetComponent<Animator>();
-            // Stays hidden until SoftFallTutoriallOn shows it at the player.
+            // Stays hidden until SoftFallTutorialOn shows it at the player.
             softFallTextNewRoot.SetActive(false);
         }
 
@@ -220,7 +220,7 @@ namespace BravoVio.StackEyes.Gameplay.Tutorial
             switch (state)
             {
                 case JumpController.StateEnum.Jumping:
-                    // Only when SoftFallTutoriallOn has armed the flag. EndPhase clears it again.
+                    // Only when SoftFallTutorialOn has armed the flag. EndPhase clears it again.
                     if (canLaunchMainPhase)
                     {
                         StartSlowMotion();
@@ -499,13 +499,13 @@ namespace BravoVio.StackEyes.Gameplay.Tutorial
             Phase = PhaseEnum.Continue;
         }
 
-        public void SoftFallTutoriallOn(Obstacle obstacle)
+        public void SoftFallTutorialOn(Obstacle obstacle)
         {
             canLaunchMainPhase = true;
             softFallTextNewRoot.transform.position = playerController.transform.position;
             softFallTextNewRoot.SetActive(true);
         }
-        public void SoftFallTutoriallOff()
+        public void SoftFallTutorialOff()
         {
             canLaunchMainPhase = false;
             softFallTextNewRoot.SetActive(false);

@@ -26,10 +26,10 @@ namespace BravoVio.StackEyes.Gameplay.Common.Math
 		/// <summary>
 		/// Shifts keyframes on both bounds together so they stay aligned.
 		/// </summary>
-		public void MoveIndicies(int fromIndex, int toIndex)
+		public void MoveIndices(int fromIndex, int toIndex)
 		{
-			leftBound.MoveIndicies(fromIndex, toIndex);
-			rightBound.MoveIndicies(fromIndex, toIndex);
+			leftBound.MoveIndices(fromIndex, toIndex);
+			rightBound.MoveIndices(fromIndex, toIndex);
 		}
 
 		public void ModifyValues(float multiplier, FloatRange allowedRange, int fromIndex)
@@ -54,7 +54,7 @@ namespace BravoVio.StackEyes.Gameplay.Common.Math
 		[SerializeField]
 		private KeyValue[] keyValues;
 
-		public void MoveIndicies(int fromIndex, int toIndex)
+		public void MoveIndices(int fromIndex, int toIndex)
 		{
 			// An out-of-range start index is ignored silently.
 			if (fromIndex < keyValues.Length)

@@ -58,7 +58,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
             ModifyExtraSpawner(extraSpawner, customConfig.DefaultStones, 1);
             // Spawn bounds and zoom are shifted by the same first-hard index as the default stones
             // so difficulty stages stay aligned.
-            spawnController.MoveSpawnBoundsIndicies(customConfig.DefaultStones.FirstHardIndex);
+            spawnController.MoveSpawnBoundsIndices(customConfig.DefaultStones.FirstHardIndex);
             zoomer.MoveZoomIndex(customConfig.DefaultStones.FirstHardIndex);
 
             ModifyGroupSpawner(obstaclesSpawner, customConfig.Obstacles, 0);
@@ -73,7 +73,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
         /// </summary>
         public void SetIndexes(int index)
         {
-            spawnController.MoveSpawnBoundsIndicies(index);
+            spawnController.MoveSpawnBoundsIndices(index);
             zoomer.MoveZoomIndex(index);
             obstaclesSpawner.SetIndex(index);
             slowStonesSpawner.SetIndex(index);
@@ -102,19 +102,19 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
         private void ModifySpawner(Spawner spawner, SpawnerData data, int fromIndex)
         {
             spawner.ModifySpeed(data.SpeedMultiplier, data.SpeedRange, fromIndex);
-            spawner.MoveAllIndicies(fromIndex, data.FirstHardIndex);
+            spawner.MoveAllIndices(fromIndex, data.FirstHardIndex);
         }
 
         private void ModifyContinueSpawner(Spawner spawner, SpawnerData data, int fromIndex)
         {
             // Arguments are passed as (first-hard index, fromIndex), the reverse of the order used
             // in ModifySpawner.
-            spawner.MoveAllIndicies(data.FirstHardIndex, fromIndex);
+            spawner.MoveAllIndices(data.FirstHardIndex, fromIndex);
         }
 
         private void ModifyExtraSpawner(ExtraSpawner spawner, SpawnerData data, int fromIndex)
         {
-            spawner.MoveAllIndicies(data.FirstHardIndex, fromIndex);
+            spawner.MoveAllIndices(data.FirstHardIndex, fromIndex);
         }
 
         /// <summary>

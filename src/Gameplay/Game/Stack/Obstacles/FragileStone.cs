@@ -20,13 +20,13 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
         [SerializeField]
         private Vector2 crashedColliderSize;
 
-        private ISpriteCollectionAware spariteCollectionAware;
+        private ISpriteCollectionAware spriteCollectionAware;
         private SpriteRenderer spriteRenderer;
         private BoxCollider2D boxCollider;
 
         private void Awake()
         {
-            spariteCollectionAware = GetComponent<ISpriteCollectionAware>();
+            spriteCollectionAware = GetComponent<ISpriteCollectionAware>();
             spriteRenderer = GetComponent<SpriteRenderer>();
             boxCollider = GetComponent<BoxCollider2D>();
         }
@@ -44,7 +44,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
         {
             boxCollider.size = crashedColliderSize;
             boxCollider.offset = crashedColliderOffset;
-            spriteRenderer.sprite = spariteCollectionAware.GetSpriteCollection().Sprites.Last();
+            spriteRenderer.sprite = spriteCollectionAware.GetSpriteCollection().Sprites.Last();
         }
     }
 }

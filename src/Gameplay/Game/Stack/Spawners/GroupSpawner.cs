@@ -85,11 +85,11 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
         /// Shifts probability and interval tables together with the base data so all three stay on
         /// the same height scale.
         /// </summary>
-        public override void MoveAllIndicies(int fromIndex, int toIndex)
+        public override void MoveAllIndices(int fromIndex, int toIndex)
         {
-            base.MoveAllIndicies(fromIndex, toIndex);
-            spawnProbability.MoveIndicies(fromIndex, toIndex);
-            spawnInterval.MoveIndicies(fromIndex, toIndex);
+            base.MoveAllIndices(fromIndex, toIndex);
+            spawnProbability.MoveIndices(fromIndex, toIndex);
+            spawnInterval.MoveIndices(fromIndex, toIndex);
         }
 	}
 }

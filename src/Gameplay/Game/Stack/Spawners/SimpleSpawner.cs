@@ -31,9 +31,9 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
 			spawner.ModifySpeed(multiplier, allowedSpeed, fromIndex);
 		}
 
-		public override void MoveAllIndicies(int fromIndex, int toIndex)
+		public override void MoveAllIndices(int fromIndex, int toIndex)
 		{
-			spawner.MoveAllIndicies(fromIndex, toIndex);
+			spawner.MoveAllIndices(fromIndex, toIndex);
 		}
     }
 }

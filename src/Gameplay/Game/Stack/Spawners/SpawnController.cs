@@ -351,7 +351,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
         /// <summary>
         /// The index is written into the bounds' Duration, and Init applies it again.
         /// </summary>
-        public void MoveSpawnBoundsIndicies(int toIndex)
+        public void MoveSpawnBoundsIndices(int toIndex)
         {
             leftBound.Duration = toIndex;
             rightBound.Duration = toIndex;

@@ -28,7 +28,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
         {
         }
 
-        public virtual void MoveAllIndicies(int fromIndex, int toIndex)
+        public virtual void MoveAllIndices(int fromIndex, int toIndex)
         {
         }
     }

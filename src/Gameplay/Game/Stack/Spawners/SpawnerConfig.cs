@@ -38,11 +38,11 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
             current = -1;
         }
         
-        public void MoveAllIndicies(int fromIndex, int toIndex)
+        public void MoveAllIndices(int fromIndex, int toIndex)
         {
-            minHeightSpeedRange.MoveIndicies(fromIndex, toIndex);
-            maxHeightSpeedRange.MoveIndicies(fromIndex, toIndex);
-            extraHeightRange.MoveIndicies(fromIndex, toIndex);
+            minHeightSpeedRange.MoveIndices(fromIndex, toIndex);
+            maxHeightSpeedRange.MoveIndices(fromIndex, toIndex);
+            extraHeightRange.MoveIndices(fromIndex, toIndex);
         }
         
         public void ModifySpeed(float multiplier, FloatRange allowedSpeed, int fromIndex)
