@@ -111,10 +111,10 @@ namespace BravoVio.StackEyes.Gameplay.Common.Math
 					// Values closer than Tolerance are treated as flat and skip Lerp.
 					if (System.Math.Abs(prevKeyValue.Value - keyValue.Value) > Tolerance)
 					{
-						float prevValue = index - prevKeyValue.Index;
-						float totalValue = keyValue.Index - prevKeyValue.Index;
+						float indexOffset = index - prevKeyValue.Index;
+						float indexSpan = keyValue.Index - prevKeyValue.Index;
 						// E.g. keys (10,2) and (20,4) at index 15 give 3.
-						return Mathf.Lerp(prevKeyValue.Value, keyValue.Value, prevValue / totalValue);
+						return Mathf.Lerp(prevKeyValue.Value, keyValue.Value, indexOffset / indexSpan);
 					}
 
 					return prevKeyValue.Value;

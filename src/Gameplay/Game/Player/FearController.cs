@@ -171,9 +171,9 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
         private float CalculateFearRatio()
         {
             // Distance thresholds depend on the current stack index.
-            var textureIndex = stackController.CurrentIndex;
-            var minDistance = minTargetDistance.GetValue(textureIndex);
-            var maxDistance = maxTargetDistance.GetValue(textureIndex);
+            var index = stackController.CurrentIndex;
+            var minDistance = minTargetDistance.GetValue(index);
+            var maxDistance = maxTargetDistance.GetValue(index);
             var distanceInterval = maxDistance - minDistance;
 
             var distance = target.transform.position - transform.position;

@@ -112,10 +112,10 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
 
             var centerOffset = Mathf.Abs(stoneBody.position.x - centerX);
             var stoneWidth = Gameplay.Common.Utils.BoxColliderUtils.GetWidth(stone);
-            var m = stackUpMarginController.GetValue(index);
+            var centerMargin = stackUpMarginController.GetValue(index);
 
             // Example: width 1, margin 0.2, centreX 0 passes for x between -0.7 and 0.7.
-            return centerOffset <= (stoneWidth / 2 + m);
+            return centerOffset <= (stoneWidth / 2 + centerMargin);
         }
     }
 }

@@ -22,14 +22,14 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
             // A forced standard spawn skips optional groups entirely.
             if (!forceStandard)
             {
-                float current = UnityEngine.Random.value;
+                float random = UnityEngine.Random.value;
                 float sum = 0f;
                 foreach (GroupSpawner spawner in optionalSpawners)
                 {
                     // This query also updates the optional spawner's index, which its Spawn then
                     // records as its last spawn.
                     sum += spawner.GetSpawnProbability(index);
-                    if (current <= sum)
+                    if (random <= sum)
                         return spawner.Spawn(leftBound, rightBound, height, index, false);
                 }
             }                

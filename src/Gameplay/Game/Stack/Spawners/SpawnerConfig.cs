@@ -64,11 +64,11 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
                 current = index;
             }
             
-            var game = container.Create(current);
+            var item = container.Create(current);
 
-            game.SetActive(true);
+            item.SetActive(true);
             
-            var obstacle = game.GetComponent<Obstacle>();
+            var obstacle = item.GetComponent<Obstacle>();
 
             if (obstacle != null)
             {
@@ -111,11 +111,11 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
         {
             current = index;
             
-            var game = container.Create(current);
+            var item = container.Create(current);
 
-            game.SetActive(true);
+            item.SetActive(true);
             
-            var obstacle = game.GetComponent<Obstacle>();
+            var obstacle = item.GetComponent<Obstacle>();
 
             if (obstacle != null)
             {
@@ -197,8 +197,8 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
             var rightPoint = new Vector2(rightBound, height);
 
             // leftToRightRatio is the chance that movement starts at the left point.
-            var from2Right = Random.value < leftToRightRatio;
-            if (from2Right)
+            var leftToRight = Random.value < leftToRightRatio;
+            if (leftToRight)
             {
                 obstacle.InitMoveConstraints(leftPoint, rightPoint);
             }

@@ -55,10 +55,10 @@ namespace Assets.BravoVio.StackEyes.Gameplay.Output
                 }
 
                 var width = BoxColliderUtils.GetWidth(currentStone);
-                var percentComponent = star.GetComponent<PerfectStar>();
+                var perfectStar = star.GetComponent<PerfectStar>();
                 // The star is placed at the right edge of the stone, half its width from the
                 // centre.
-                percentComponent.Show(currentStone.transform.position + (Vector3.right * width * .5f), scoreController.Multiplier);
+                perfectStar.Show(currentStone.transform.position + (Vector3.right * width * .5f), scoreController.Multiplier);
             }
         }
     }
