@@ -444,7 +444,7 @@ namespace BravoVio.StackEyes.Gameplay.Tutorial
         {
             Vector2 boxSize = targetToFollow.GetSize();
 
-            Vector3 anchorOffset = (Vector3)(boxSize * 0.5f);
+            Vector3 anchorOffset = boxSize * 0.5f;
 
             if(targetToFollow.Velocity.x < 0.0f)
             {
@@ -476,7 +476,7 @@ namespace BravoVio.StackEyes.Gameplay.Tutorial
         private void UpdatePlayerTutorial(Transform circle, Transform text)
         {
             Vector2 playerSize = playerController.GetSize();
-            Vector3 anchorOffset = (Vector3)(playerSize * 0.5f);
+            Vector3 anchorOffset = playerSize * 0.5f;
             anchorOffset.y *= -1.0f;
 
             circle.position = playerController.transform.position + anchorOffset;

@@ -152,7 +152,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
 
             // The player is safe when standing at least safeHeight above the target; only the y
             // axis is compared.
-            if (((Vector2)transform.position).y - ((Vector2)target.transform.position).y >= safeHeight)
+            if (transform.position.y - target.transform.position.y >= safeHeight)
             {
                 return false;
             }

@@ -92,7 +92,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Movings
 
             // The end is reached once the position is no longer short of it along the path.
             var remaining = (Vector2)(toPosition - transform.position);
-            if (Vector2.Dot(remaining, (Vector2)(toPosition - fromPosition)) > 0f)
+            if (Vector2.Dot(remaining, toPosition - fromPosition) > 0f)
             {
                 rigidBody.velocity = velocity;
                 return;
