@@ -7,13 +7,7 @@ namespace DeviseDisplay
         {
             get
             {
-                float ScaleFactor = 1.0f;
-
-                // The starting 1.0 is always replaced, so the value comes only from
-                // DisplayMetricsAndroid.
-                ScaleFactor = DisplayMetricsAndroid.Density;
-
-                return ScaleFactor;
+                return DisplayMetricsAndroid.Density;
             }
         }
     }

@@ -129,9 +129,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Player
 
         private void UpdateFear()
         {
-            var inDanger = IsInDanger();
-
-            if (inDanger)
+            if (IsInDanger())
             {
                 State = StateEnum.InDanger;
                 fearRatio = CalculateFearRatio();

@@ -210,8 +210,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
             var stoneHeight = BoxColliderUtils.GetHeight(stone);
             var ownerBottom = stoneBody.position.y + halfPlayerHeight;
             var stoneTop = ownerBottom + stoneHeight / 2;
-            var distance = stoneTop - playerBody.position.y;
-            return distance;
+            return stoneTop - playerBody.position.y;
         }
 
         private void StackUpEasily(Stone stone)

@@ -88,8 +88,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack
 
                 if (stone.StackedUp && !stone.Dead)
                 {
-                    var stoneHeight = stone.GetHeight();
-                    return stone.transform.position.y + stoneHeight * 0.5f + heightMargin;
+                    return stone.transform.position.y + stone.GetHeight() * 0.5f + heightMargin;
                 }
             }
 

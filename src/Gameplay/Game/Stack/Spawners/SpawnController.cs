@@ -197,8 +197,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
                 else
                 {
                     smallStonesHeight = heightController.Height;
-                    var stoneHeight = stone.GetHeight();
-                    smallStonesHeight += stoneHeight;
+                    smallStonesHeight += stone.GetHeight();
                 }
             }
 

@@ -148,9 +148,7 @@ namespace BravoVio.StackEyes.Gameplay.Game.Stack.Spawners
 
         private float GetExtraHeight(int index)
         {
-            var extraHeight = extraHeightRange.GetRandom(index);
-            
-            return extraHeight;
+            return extraHeightRange.GetRandom(index);
         }
 
         private float CalculateSpeed(int index, float extraHeight)

@@ -69,8 +69,7 @@ namespace BravoVio.StackEyes.Scripts.Gameplay.Controllers.SpeedStart
 
         public int CalculateSpeedStonesAmount(){
             // Truncates the average, e.g. 12.8 gives 12 stones.
-            int amount = (int)speedStartState.avarageScore;
-            return amount;
+            return (int)speedStartState.avarageScore;
         }   
 
         private void UpdateSpeedStartState(){           
