@@ -7,8 +7,6 @@ namespace BravoVio.StackEyes.Gameplay.Animations
     {
 	    protected Animator animator;
 
-	    public ShowAnimator() { }
-
 	    private void Awake()
 	    {
 		    animator = GetComponent<Animator>();
