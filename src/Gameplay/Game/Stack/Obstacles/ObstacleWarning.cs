@@ -6,12 +6,12 @@ using UnityEngine;
 
 namespace BravoVio.StackEyes.Gameplay.Game.Stack.Obstacles
 {
+    /// <summary>
+    /// Shows one shared warning marker above each new obstacle after a short delay, then hides
+    /// it.
+    /// </summary>
     public class ObstacleWarning : MonoBehaviour
     {
-        /// <summary>
-        /// Shows one shared warning marker above each new obstacle after a short delay, then hides
-        /// it.
-        /// </summary>
         [SerializeField] private GameObject obstacleWarning;
         [SerializeField] private SpawnController spawnController;
         [SerializeField] private float heightOffset = 3f;
